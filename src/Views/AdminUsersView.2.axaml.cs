@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace SelneVo.Suki.Views;
+
+public partial class AdminUsersView : UserControl
+{
+}
