@@ -1,0 +1,80 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using TalveRo.Services;
+
+namespace SelneVo.Suki.Views;
+
+/// <summary>
+/// The shell's start, its navigation and logout. Each nav tag names a page factory; a page is
+/// made once and kept for re-use until the account changes.
+/// </summary>
+public partial class ShellView
+{
+    private static readonly Dictionary<string, Func<Control>> PageFactories = new()
+    {
+    };
+
+    private readonly Dictionary<string, Control> _pages = new();
+
+    public ShellView()
+    {
+        BuildLayout();
+        var session = App.Api.Session;
+        var name = string.IsNullOrWhiteSpace(session.DisplayName) ? session.UserName : session.DisplayName;
+        this.Get<TextBlock>("SidebarUserNameText").Text = name;
+        this.Get<TextBlock>("AvatarText").Text = name.Length > 0 ? name[..1].ToUpperInvariant() : "?";
+        NavigateTo("dashboard");
+    }
+
+    public string CurrentTag { get; private set; } = "";
+
+    /// <summary>Shows the page of a nav tag, marks its button active and sets the title from its label.</summary>
+    public void NavigateTo(string tag)
+    {
+        foreach (var button in this.GetLogicalDescendants().OfType<Button>().Where(b => b.Classes.Contains("nav-button")))
+        {
+            var active = Equals(button.Tag, tag);
+            button.Classes.Set("active", active);
+            if (active && button.Content is Grid grid && grid.Children.OfType<TextBlock>().FirstOrDefault() is { } label)
+            {
+                this.Get<TextBlock>("PageTitleText").Text = label.Text;
+            }
+        }
+        CurrentTag = tag;
+        if (!_pages.TryGetValue(tag, out var page) && PageFactories.TryGetValue(tag, out var factory))
+        {
+            page = factory();
+            _pages[tag] = page;
+        }
+        this.Get<ContentControl>("PageHost").Content = page;
+    }
+
+    /// <summary>Drops every kept page and shows the current one anew, so it loads again.</summary>
+    public void ReloadPages()
+    {
+        _pages.Clear();
+        this.Get<ContentControl>("PageHost").Content = null;
+        NavigateTo(CurrentTag);
+    }
+
+    private void Nav_Click(object? sender, RoutedEventArgs e)
+    {
+        if (sender is Button { Tag: string tag })
+        {
+            NavigateTo(tag);
+        }
+    }
+
+    private async void Logout_Click(object? sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await App.Api.LogoutAsync();
+        }
+        catch (ApiException)
+        {
+        }
+        (TopLevel.GetTopLevel(this) as MainWindow)?.ShowLogin();
+    }
+}

@@ -1,0 +1,2 @@
+// Stand-in for the trading service's HTTP API (see StandInServer.cs).
+StandIn.StandInServer.Build(args).Run();
