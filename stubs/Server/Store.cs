@@ -1,5 +1,7 @@
 // Stand-in for the trading service's HTTP API: its in-memory store, loaded from the JSON seed.
+using System.Globalization;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 namespace StandIn;
 
@@ -20,7 +22,11 @@ public sealed partial class Store
 
     public static Store Load(string seedPath)
     {
-        var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(seedPath), StandInServer.Json) ?? new Store();
+        // A seed time may be written relative to the start, "now-2.5d" or "now+30d", so the data
+        // stays as recent as the seed meant it whenever it is loaded.
+        var text = Regex.Replace(File.ReadAllText(seedPath), @"""now([+-]\d+(?:\.\d+)?)d""", m =>
+            "\"" + DateTime.Now.AddDays(double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToString("yyyy-MM-ddTHH:mm:ss") + "\"");
+        var store = JsonSerializer.Deserialize<Store>(text, StandInServer.Json) ?? new Store();
         store._seedPath = seedPath;
         return store;
     }
