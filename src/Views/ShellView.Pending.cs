@@ -16,4 +16,8 @@ public partial class ShellView
     private void SecondaryLicenseAction_Click(object? sender, RoutedEventArgs e) { }
     private void LicenseCodeBox_KeyDown(object? sender, KeyEventArgs e) { }
     private void SubmitLicense_Click(object? sender, RoutedEventArgs e) { }
+    /// <summary>Opens the licence dialog (DashboardView's RenewLicense_Click calls it).</summary>
+    public void ShowLicenseDialog() { }
+    /// <summary>Switches the account that user calls carry (null: the main account); the selector follows.</summary>
+    public void SwitchAccount(int? subUserId) { }
 }
