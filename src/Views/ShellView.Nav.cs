@@ -13,6 +13,7 @@ public partial class ShellView
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["updates"] = () => new UpdatesView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
@@ -20,6 +21,7 @@ public partial class ShellView
     public ShellView()
     {
         BuildLayout();
+        WatchUpdates();
         var session = App.Api.Session;
         var name = string.IsNullOrWhiteSpace(session.DisplayName) ? session.UserName : session.DisplayName;
         this.Get<TextBlock>("SidebarUserNameText").Text = name;
