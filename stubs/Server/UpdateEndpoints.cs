@@ -20,7 +20,7 @@ public static class UpdateEndpoints
             var path = release == null ? "" : store.ArchivePath(release);
             if (File.Exists(path))
             {
-                return Results.File(File.ReadAllBytes(path), "application/zip", version + ".zip");
+                return Results.File(path, "application/zip", version + ".zip");
             }
             if (!Directory.Exists(path))
             {
