@@ -14,7 +14,7 @@ public class UpdatesTests
     private static async Task<UpdatesView> OpenWithReleaseAsync(string version, params string[]? files)
     {
         var window = await Ui.LoginAsync("trader", "trader123");
-        var folder = Path.Combine(Path.GetTempPath(), "selnevo-release-" + Guid.NewGuid().ToString("N"));
+        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "release-" + version);
         if (files != null)
         {
             Directory.CreateDirectory(folder);
