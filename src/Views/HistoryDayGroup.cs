@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using SukiUI.Controls;
 using TalveRo.Models;
 
 namespace SelneVo.Suki.Views

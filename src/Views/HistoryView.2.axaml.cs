@@ -34,13 +34,6 @@ public partial class HistoryView : UserControl
     private Border ErrorPanel = null!;
     private TextBlock ErrorText = null!;
 
-    public HistoryView()
-    {
-        // The whole view is built in code, and controls are found through the NameScope set up
-        // there.
-        InitializeLayout();
-    }
-
     private void InitializeLayout()
     {
         // Every named control is registered in this scope first. The scope is attached to the view

@@ -10,17 +10,6 @@ namespace SelneVo.Suki.Views;
 
 public partial class HistoryView : UserControl
 {
-    private int _page = 1;
-    private int _pages = 1;
-
-    public HistoryView()
-    {
-        InitializeComponent();
-        // The task is discarded on purpose. LoadAsync catches its own exceptions and shows them in
-        // ErrorPanel, so a failed first load still reaches the user.
-        _ = LoadAsync();
-    }
-
     /// <summary>
     /// Refresh and Search go back to page 1 because new filters can leave fewer pages than the
     /// current page number.
@@ -39,9 +28,9 @@ public partial class HistoryView : UserControl
         {
             var reason = (ReasonBox.SelectedItem as ComboBoxItem)?.Tag?.ToString();
             var data = await App.Api.GetHistoryAsync(_page, PageSize, SymbolBox.Text?.Trim(), reason, FromDate.SelectedDate?.ToString("yyyy-MM-dd"), ToDate.SelectedDate?.ToString("yyyy-MM-dd"));
-            // The page count uses 20 rows per page, so a total of 45 gives 3 pages. Math.Max keeps
-            // at least one page when the total is 0.
-            _pages = Math.Max(1, (int)Math.Ceiling(data.Total / 20d));
+            // The page count uses PageSize rows per page, so a total of 45 gives 3 pages. Math.Max
+            // keeps at least one page when the total is 0.
+            _pages = Math.Max(1, (int)Math.Ceiling(data.Total / (double)PageSize));
 
             // Groups are ordered by their first row, which is the newest one because each group is
             // sorted descending first. GroupBy never yields an empty group, so First() cannot

@@ -47,13 +47,13 @@ public partial class HistoryView : UserControl
             dateText.FontWeight = FontWeight.SemiBold;
             // The brush is bound through a resource observable rather than set once, so it follows
             // theme or resource changes while the view is shown.
-            dateText.Bind(TextBlock.ForegroundProperty, dateText.GetResourceObservable("L5B.TextSecondary"));
+            dateText.Bind(TextBlock.ForegroundProperty, dateText.GetResourceObservable("GARROREX.TextSecondary"));
 
             var summaryText = new TextBlock();
             titlePanel.Children.Add(summaryText);
             summaryText.Bind(TextBlock.TextProperty, new Binding("SummaryText"));
             summaryText.FontSize = 12;
-            summaryText.Bind(TextBlock.ForegroundProperty, summaryText.GetResourceObservable("L5B.TextDim"));
+            summaryText.Bind(TextBlock.ForegroundProperty, summaryText.GetResourceObservable("GARROREX.TextDim"));
             summaryText.VerticalAlignment = VerticalAlignment.Center;
 
             var profitPill = new Border();
@@ -77,7 +77,7 @@ public partial class HistoryView : UserControl
             Grid.SetColumn(totalLabel, 2);
             totalLabel.Text = "当日合计";
             totalLabel.FontSize = 11;
-            totalLabel.Bind(TextBlock.ForegroundProperty, totalLabel.GetResourceObservable("L5B.TextMuted"));
+            totalLabel.Bind(TextBlock.ForegroundProperty, totalLabel.GetResourceObservable("GARROREX.TextMuted"));
             totalLabel.VerticalAlignment = VerticalAlignment.Center;
 
             var rows = new ItemsControl();

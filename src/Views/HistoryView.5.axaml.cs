@@ -95,7 +95,7 @@ public partial class HistoryView : UserControl
         amountText.Bind(TextBlock.TextProperty, new ReflectionBinding("ClosedAmountText") { StringFormat = "数量 {0}" });
         // GetResourceObservable follows theme changes, so the dim colour updates when the theme
         // switches instead of being read once.
-        amountText.Bind(TextBlock.ForegroundProperty, amountText.GetResourceObservable("L5B.TextDim"));
+        amountText.Bind(TextBlock.ForegroundProperty, amountText.GetResourceObservable("GARROREX.TextDim"));
 
         var pricePanel = new StackPanel
         {
@@ -172,7 +172,7 @@ public partial class HistoryView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
         };
         clockText.Bind(TextBlock.TextProperty, new ReflectionBinding("ClosedClockText"));
-        clockText.Bind(TextBlock.ForegroundProperty, clockText.GetResourceObservable("L5B.TextMuted"));
+        clockText.Bind(TextBlock.ForegroundProperty, clockText.GetResourceObservable("GARROREX.TextMuted"));
         Grid.SetColumn(clockText, 5);
 
         // Six weights for six children; each child's Grid.SetColumn index (0 to 5) must match this

@@ -13,6 +13,7 @@ public partial class ShellView
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["history"] = () => new HistoryView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
