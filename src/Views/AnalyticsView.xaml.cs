@@ -101,6 +101,12 @@ public partial class AnalyticsView : UserControl
         // The first load starts from the constructor without awaiting, so the view is built before
         // any data arrives.
         _ = RefreshAsync();
+        var shown = false;
+        AttachedToVisualTree += (_, _) =>
+        {
+            if (shown) _ = RefreshAsync();
+            shown = true;
+        };
     }
 
     /// <summary>
@@ -126,6 +132,8 @@ public partial class AnalyticsView : UserControl
         }
 
         AddViewStyles();
+        Resources.Add("AssetBackground", new AssetBackgroundConverter());
+        Resources.Add("AssetForeground", new AssetForegroundConverter());
 
         // Header
         AnalyticsUpdatedText = Named(
@@ -408,6 +416,7 @@ public partial class AnalyticsView : UserControl
 
         // Recent closes
         RecentItems = Named(new ItemsControl(), "RecentItems");
+        RecentItems.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<TalveRo.Models.ClosedPosition>((_, _) => BuildClosedTradeRow());
         RecentEmptyText = Named(WithResource(new TextBlock
         {
             Text = "暂无平仓记录",

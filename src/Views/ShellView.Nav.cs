@@ -14,6 +14,7 @@ public partial class ShellView
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
         ["history"] = () => new HistoryView(),
+        ["analytics"] = () => new AnalyticsView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
