@@ -43,6 +43,7 @@ public static class StandInServer
         // Each part of the API maps its user endpoints on `user` and its admin endpoints on `admin`.
         UserEndpoints.Map(user, store);
         UpdateEndpoints.Map(user, store);
+        HistoryEndpoints.Map(user, store);
         return app;
     }
 }
