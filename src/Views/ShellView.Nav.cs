@@ -13,6 +13,10 @@ public partial class ShellView
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["fundflow"] = () => new FundFlowView(),
+        ["candidates"] = () => new CandidatesView(),
+        ["logs"] = () => new LogsView(),
+        ["guide"] = () => new GuideView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();

@@ -1,0 +1,54 @@
+namespace StandIn;
+
+public sealed partial class Store
+{
+    public List<FundFlowRec> FundFlows { get; set; } = new();
+    public List<LogRec> Logs { get; set; } = new();
+    public List<CandidateRec> Candidates { get; set; } = new();
+}
+
+/// <summary>One exchange fund movement of an account (the client's FundFlowItem).</summary>
+public sealed class FundFlowRec
+{
+    public string Id { get; set; } = "";
+    public int UserId { get; set; }
+    /// <summary>"in" or "out".</summary>
+    public string Direction { get; set; } = "";
+    public string Category { get; set; } = "";
+    public string Type { get; set; } = "";
+    public string Currency { get; set; } = "";
+    public double Amount { get; set; }
+    public string Status { get; set; } = "";
+    public string Datetime { get; set; } = "";
+    public double? BalanceAfter { get; set; }
+    public string? ReferenceId { get; set; }
+    public double? Fee { get; set; }
+}
+
+/// <summary>One operation-log line of an account (the client's UserLog).</summary>
+public sealed class LogRec
+{
+    public int Id { get; set; }
+    public int UserId { get; set; }
+    public string? Symbol { get; set; }
+    public string Level { get; set; } = "info";
+    public string Action { get; set; } = "";
+    public string LevelLabel { get; set; } = "";
+    public string ActionLabel { get; set; } = "";
+    public string Message { get; set; } = "";
+    public string CreatedAt { get; set; } = "";
+}
+
+/// <summary>A coin that dropped far enough and waits for its rebound (the client's PendingCandidate).</summary>
+public sealed class CandidateRec
+{
+    public int UserId { get; set; }
+    public string Symbol { get; set; } = "";
+    public double EntryPrice { get; set; }
+    public double CurrentPrice { get; set; }
+    public double CumulativeDropPct { get; set; }
+    public double DistanceToReboundPct { get; set; }
+    public double ReboundLine { get; set; }
+    public int PendingDays { get; set; }
+    public string? PendingSince { get; set; }
+}
