@@ -16,6 +16,10 @@ public partial class ShellView
         ["updates"] = () => new UpdatesView(),
         ["history"] = () => new HistoryView(),
         ["analytics"] = () => new AnalyticsView(),
+        ["fundflow"] = () => new FundFlowView(),
+        ["candidates"] = () => new CandidatesView(),
+        ["logs"] = () => new LogsView(),
+        ["guide"] = () => new GuideView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();

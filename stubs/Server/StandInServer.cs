@@ -44,6 +44,7 @@ public static class StandInServer
         UserEndpoints.Map(user, store);
         UpdateEndpoints.Map(user, store);
         HistoryEndpoints.Map(user, store);
+        RecordsEndpoints.Map(user, store);
         return app;
     }
 }
