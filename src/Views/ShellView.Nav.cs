@@ -25,6 +25,7 @@ public partial class ShellView
         this.Get<TextBlock>("SidebarUserNameText").Text = name;
         this.Get<TextBlock>("AvatarText").Text = name.Length > 0 ? name[..1].ToUpperInvariant() : "?";
         NavigateTo("dashboard");
+        StartTopBar();
     }
 
     public string CurrentTag { get; private set; } = "";
