@@ -45,6 +45,7 @@ public static class StandInServer
         UpdateEndpoints.Map(user, store);
         HistoryEndpoints.Map(user, store);
         RecordsEndpoints.Map(user, store);
+        LicenseEndpoints.Map(user, store);
         return app;
     }
 }
