@@ -8,7 +8,6 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using SelneVo.Suki.ViewModels;
 using QRCoder;
 
 namespace SelneVo.Suki.Views;
@@ -76,7 +75,7 @@ public partial class SettingsView : UserControl
         Grid.SetColumn(telegram, 1);
         // TwoWay so ticking the box writes back into the PushEventSetting; the default mode for
         // this property is not relied on.
-        telegram.Bind(ToggleButton.IsCheckedProperty, new Binding("Telegram", BindingMode.TwoWay));
+        telegram.Bind(ToggleButton.IsCheckedProperty, new Binding("Telegram") { Mode = BindingMode.TwoWay });
 
         var bark = new CheckBox
         {
@@ -84,7 +83,7 @@ public partial class SettingsView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
         };
         Grid.SetColumn(bark, 2);
-        bark.Bind(ToggleButton.IsCheckedProperty, new Binding("Bark", BindingMode.TwoWay));
+        bark.Bind(ToggleButton.IsCheckedProperty, new Binding("Bark") { Mode = BindingMode.TwoWay });
 
         // Column 0 takes the remaining width for the text, so the two checkboxes stay
         // right-aligned in fixed Auto columns. The text stays in column 0 because no column is set
@@ -112,6 +111,8 @@ public partial class SettingsView : UserControl
     public SettingsView()
     {
         InitializeComponent();
+        // Runs on every attach, so returning to this view reloads it.
+        AttachedToVisualTree += async (_, _) => await LoadAsync();
     }
 }
 

@@ -3,13 +3,68 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using TalveRo.Compat;
 using TalveRo.Models;
 
 namespace SelneVo.Suki.Views;
 
 public partial class SettingsView : UserControl
 {
+    private PushConfigData? _pushConfig;
+    private List<PushEventSetting> _pushEvents = new();
+    private string _loadedUsername = "";
+
+    /// <summary>Reads the API key state, the push config and the profile into the page.</summary>
+    private async Task LoadAsync()
+    {
+        try
+        {
+            FillApiKey(await App.Api.GetApiKeyAsync());
+            FillPushConfig(await App.Api.GetPushConfigAsync());
+            var profile = await App.Api.GetProfileAsync();
+            _loadedUsername = profile.UserName;
+            UserNameBox.Text = profile.UserName;
+            NicknameBox.Text = profile.NickName;
+        }
+        catch (Exception ex)
+        {
+            ShowMessage(ex.Message);
+        }
+    }
+
+    private void FillApiKey(ApiKeyData data)
+    {
+        ApiKeyStatusText.Text = data.Configured ? $"已配置：{data.ApiKey}（更新于 {data.UpdatedAt}）" : "尚未配置交易所接口密钥。";
+    }
+
+    private void FillApiTestResult(ApiKeyTestResult result)
+    {
+        ApiPermissionItems.ItemsSource = result.Permissions;
+    }
+
+    /// <summary>
+    /// One event row per entry of the PushEvents table, with the flags the service holds for its
+    /// tag. The Bark key box stays empty; the stored key shows masked as its placeholder.
+    /// </summary>
+    private void FillPushConfig(PushConfigData config)
+    {
+        _pushConfig = config;
+        PushTelegramSwitch.IsChecked = config.TelegramEnabled;
+        PushTelegramIdBox.Text = config.TelegramUserId;
+        PushBarkSwitch.IsChecked = config.BarkEnabled;
+        PushBarkServerBox.Text = config.BarkServer;
+        PushBarkKeyBox.Text = "";
+        PushBarkKeyBox.PlaceholderText = string.IsNullOrEmpty(config.BarkKey) ? "Bark Key" : config.BarkKey;
+        _pushEvents = PushEvents.Select(item => new PushEventSetting
+        {
+            Key = item.Tag,
+            Label = item.Label,
+            Description = item.Description,
+            Telegram = config.Events.GetValueOrDefault(item.Tag)?.Telegram == true,
+            Bark = config.Events.GetValueOrDefault(item.Tag)?.Bark == true,
+        }).ToList();
+        PushEventItems.ItemsSource = _pushEvents;
+    }
+
     /// <summary>
     /// Validates both fields before calling the API; whitespace-only input counts as empty, so
     /// nothing is sent and the message panel shows instead.

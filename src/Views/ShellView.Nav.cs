@@ -13,6 +13,8 @@ public partial class ShellView
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["alerts"] = () => new AlertsView(),
+        ["settings"] = () => new SettingsView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();

@@ -366,7 +366,7 @@ namespace TalveRo.Models
         /// keeping its current session.
         /// </summary>
         public bool ReloginRequired { get; set; }
-        public string NickName { get; set; } = "";
-        public string UserName { get; set; } = "";
+        [JsonPropertyName("nickname")] public string NickName { get; set; } = "";
+        [JsonPropertyName("username")] public string UserName { get; set; } = "";
     }
 }
