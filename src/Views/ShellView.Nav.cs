@@ -20,6 +20,8 @@ public partial class ShellView
         ["candidates"] = () => new CandidatesView(),
         ["logs"] = () => new LogsView(),
         ["guide"] = () => new GuideView(),
+        ["alerts"] = () => new AlertsView(),
+        ["settings"] = () => new SettingsView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();

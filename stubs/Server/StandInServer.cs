@@ -46,6 +46,8 @@ public static class StandInServer
         HistoryEndpoints.Map(user, store);
         RecordsEndpoints.Map(user, store);
         LicenseEndpoints.Map(user, store);
+        AlertEndpoints.Map(user, store);
+        SettingsEndpoints.Map(user, store);
         return app;
     }
 }
