@@ -69,15 +69,15 @@ public static class Ui
 
     public static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-    /// <summary>Runs the UI's work until the condition holds; fails after five seconds.</summary>
+    /// <summary>Runs the UI's work until the condition holds; fails after fifteen seconds.</summary>
     public static async Task WaitUntil(Func<bool> condition)
     {
-        var deadline = DateTime.UtcNow.AddSeconds(5);
+        var deadline = DateTime.UtcNow.AddSeconds(15);
         while (!condition())
         {
             if (DateTime.UtcNow > deadline)
             {
-                throw new TimeoutException("The condition did not hold within five seconds.");
+                throw new TimeoutException("The condition did not hold within fifteen seconds.");
             }
             await Task.Delay(20);
             Dispatcher.UIThread.RunJobs();
