@@ -48,7 +48,7 @@ public sealed class MainWindow : Window
     /// <summary>Shows the shell of the logged-in user.</summary>
     public void ShowShell(UserInfo user)
     {
-        Content = new ShellView();
+        Content = user.IsAdmin ? new AdminShellView() : new ShellView();
     }
 
     /// <summary>Clears the session and shows the login screen.</summary>

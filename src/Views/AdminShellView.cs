@@ -1,0 +1,253 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.LogicalTree;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+using Avalonia.Styling;
+using Material.Icons;
+using Material.Icons.Avalonia;
+using TalveRo.Services;
+
+namespace SelneVo.Suki.Views;
+
+/// <summary>
+/// The administrator's shell, built like ShellView: a sidebar with the admin pages, the user card
+/// and logout, and the page host. Each nav tag names a page factory; a page is made once and kept.
+/// </summary>
+public sealed class AdminShellView : UserControl
+{
+    private static readonly Dictionary<string, Func<Control>> PageFactories = new()
+    {
+    };
+
+    private readonly Dictionary<string, Control> _pages = new();
+
+    public AdminShellView()
+    {
+        BuildLayout();
+        var session = App.Api.Session;
+        var name = string.IsNullOrWhiteSpace(session.DisplayName) ? session.UserName : session.DisplayName;
+        this.Get<TextBlock>("SidebarUserNameText").Text = name;
+        this.Get<TextBlock>("AvatarText").Text = name.Length > 0 ? name[..1].ToUpperInvariant() : "?";
+        NavigateTo("overview");
+    }
+
+    public string CurrentTag { get; private set; } = "";
+
+    /// <summary>Shows the page of a nav tag ("overview", "users", "trades", "payments").</summary>
+    public void NavigateTo(string tag)
+    {
+        foreach (var button in this.GetLogicalDescendants().OfType<Button>().Where(b => b.Classes.Contains("nav-button")))
+        {
+            var active = Equals(button.Tag, tag);
+            button.Classes.Set("active", active);
+            if (active && button.Content is Grid grid && grid.Children.OfType<TextBlock>().FirstOrDefault() is { } label)
+            {
+                this.Get<TextBlock>("PageTitleText").Text = label.Text;
+            }
+        }
+        CurrentTag = tag;
+        if (!_pages.TryGetValue(tag, out var page) && PageFactories.TryGetValue(tag, out var factory))
+        {
+            page = factory();
+            _pages[tag] = page;
+        }
+        this.Get<ContentControl>("PageHost").Content = page;
+    }
+
+    /// <summary>Shows one user's detail in the page host; the users entry stays active.</summary>
+    public void ShowUserDetail(int id)
+    {
+        // Issue 12 replaces this line with: this.Get<ContentControl>("PageHost").Content = new AdminUserDetailView(id);
+        this.Get<ContentControl>("PageHost").Content = null;
+    }
+
+    /// <summary>Back from a user's detail to the users page.</summary>
+    public void ShowUsers() => NavigateTo("users");
+
+    private void Nav_Click(object? sender, RoutedEventArgs e)
+    {
+        if (sender is Button { Tag: string tag })
+        {
+            NavigateTo(tag);
+        }
+    }
+
+    private async void Logout_Click(object? sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await App.Api.LogoutAsync();
+        }
+        catch (ApiException)
+        {
+        }
+        (TopLevel.GetTopLevel(this) as MainWindow)?.ShowLogin();
+    }
+
+    private static T Res<T>(T target, AvaloniaProperty property, string key) where T : AvaloniaObject
+    {
+        target.Bind(property, new DynamicResourceExtension(key));
+        return target;
+    }
+
+    private void BuildLayout()
+    {
+        var nameScope = new NameScope();
+        T Named<T>(T element, string name) where T : StyledElement
+        {
+            element.Name = name;
+            nameScope.Register(name, element);
+            return element;
+        }
+
+        Button NavButton(string name, string tag, MaterialIconKind icon, string text)
+        {
+            var button = Named(new Button { Tag = tag, Classes = { "nav-button" } }, name);
+            button.Click += Nav_Click;
+            var label = new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center, [Grid.ColumnProperty] = 1 };
+            button.Content = new Grid { ColumnDefinitions = new ColumnDefinitions("27,*"), Children = { new MaterialIcon { Kind = icon }, label } };
+            return button;
+        }
+
+        // The same nav look as ShellView's: the active style comes after hover and pressed so it wins.
+        var clear = new ImmutableSolidColorBrush(0x00FFFFFFu);
+        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button"))
+        {
+            Setters =
+            {
+                new Setter(Layoutable.HeightProperty, 42d),
+                new Setter(TemplatedControl.PaddingProperty, new Thickness(12, 0, 12, 0)),
+                new Setter(Layoutable.MarginProperty, new Thickness(2, 1, 2, 1)),
+                new Setter(TemplatedControl.BackgroundProperty, clear),
+                new Setter(TemplatedControl.BorderBrushProperty, clear),
+                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
+                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.NavText")),
+                new Setter(TemplatedControl.FontSizeProperty, 14d),
+                new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(10)),
+                new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
+                new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
+            },
+        });
+        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class(":pointerover"))
+        {
+            Setters =
+            {
+                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.AccentSoft")),
+                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextSecondary")),
+            },
+        });
+        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class("active"))
+        {
+            Setters =
+            {
+                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.ActiveNav")),
+                new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("GARROREX.Accent")),
+                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(3, 0, 0, 0)),
+                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextPrimary")),
+                new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
+            },
+        });
+        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Descendant().OfType<MaterialIcon>())
+        {
+            Setters =
+            {
+                new Setter(Layoutable.WidthProperty, 18d),
+                new Setter(Layoutable.HeightProperty, 18d),
+                new Setter(Layoutable.MarginProperty, new Thickness(0, 0, 9, 0)),
+            },
+        });
+
+        var rootGrid = Res(new Grid { Margin = new Thickness(14), ColumnDefinitions = new ColumnDefinitions("230,*"), ColumnSpacing = 12 },
+            Panel.BackgroundProperty, "GARROREX.WindowBackground");
+        Content = rootGrid;
+
+        // Sidebar: brand, the admin pages, and the user card pinned at the bottom.
+        var sidebarGrid = new Grid { RowDefinitions = new RowDefinitions("Auto,*,Auto") };
+        var sidebar = new Border { BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(22), Padding = new Thickness(12), ClipToBounds = true, Child = sidebarGrid };
+        Res(Res(sidebar, Border.BackgroundProperty, "GARROREX.SidebarGradient"), Border.BorderBrushProperty, "GARROREX.BorderSubtle");
+        rootGrid.Children.Add(sidebar);
+
+        sidebarGrid.Children.Add(new StackPanel
+        {
+            Margin = new Thickness(12, 4, 2, 18),
+            Spacing = 2,
+            Children =
+            {
+                new TextBlock { Text = "GARROREX Quant", FontSize = 15, FontWeight = FontWeight.SemiBold },
+                Res(new TextBlock { Text = "管理后台", FontSize = 12 }, TextBlock.ForegroundProperty, "GARROREX.TextDim"),
+            }
+        });
+
+        var navList = new StackPanel { Spacing = 2 };
+        navList.Children.Add(Res(new TextBlock { Text = "管理中心", FontSize = 11, FontWeight = FontWeight.SemiBold, Margin = new Thickness(12, 4, 0, 7) },
+            TextBlock.ForegroundProperty, "GARROREX.TextDim"));
+        navList.Children.Add(NavButton("OverviewButton", "overview", (MaterialIconKind)7140, "全局总览"));
+        navList.Children.Add(NavButton("UsersButton", "users", (MaterialIconKind)70, "用户管理"));
+        navList.Children.Add(NavButton("TradesButton", "trades", (MaterialIconKind)3766, "交易记录"));
+        navList.Children.Add(NavButton("PaymentsButton", "payments", (MaterialIconKind)7204, "授权支付"));
+        sidebarGrid.Children.Add(new ScrollViewer { [Grid.RowProperty] = 1, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = navList });
+
+        var avatarText = Res(Named(new TextBlock { FontWeight = FontWeight.SemiBold, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center }, "AvatarText"),
+            TextBlock.ForegroundProperty, "GARROREX.AccentText");
+        var logoutButton = new Button { Content = "退出", Classes = { "Flat", "Rounded" }, [Grid.ColumnProperty] = 2 };
+        logoutButton.Click += Logout_Click;
+        var userCard = new Border
+        {
+            [Grid.RowProperty] = 2,
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(13),
+            Padding = new Thickness(10),
+            Child = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
+                Children =
+                {
+                    Res(new Border { Width = 34, Height = 34, CornerRadius = new CornerRadius(11), Child = avatarText }, Border.BackgroundProperty, "GARROREX.AccentSoft"),
+                    new StackPanel
+                    {
+                        [Grid.ColumnProperty] = 1,
+                        Margin = new Thickness(9, 0, 0, 0),
+                        VerticalAlignment = VerticalAlignment.Center,
+                        Spacing = 1,
+                        Children =
+                        {
+                            Named(new TextBlock { FontSize = 14, FontWeight = FontWeight.SemiBold, TextTrimming = TextTrimming.CharacterEllipsis }, "SidebarUserNameText"),
+                            Res(new TextBlock { Text = "管理员", FontSize = 14 }, TextBlock.ForegroundProperty, "GARROREX.NavText"),
+                        }
+                    },
+                    logoutButton,
+                }
+            }
+        };
+        Res(Res(userCard, Border.BackgroundProperty, "GARROREX.PanelSoft"), Border.BorderBrushProperty, "GARROREX.Border");
+        sidebarGrid.Children.Add(userCard);
+
+        // Content area: the title bar and the page host.
+        var contentBorder = new Border
+        {
+            [Grid.ColumnProperty] = 1,
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(26),
+            ClipToBounds = true,
+            Child = new Grid
+            {
+                RowDefinitions = new RowDefinitions("68,*"),
+                Children =
+                {
+                    Named(new TextBlock { FontSize = 16, FontWeight = FontWeight.SemiBold, Margin = new Thickness(24, 0, 24, 0), VerticalAlignment = VerticalAlignment.Center }, "PageTitleText"),
+                    Named(new ContentControl { [Grid.RowProperty] = 1 }, "PageHost"),
+                }
+            }
+        };
+        Res(Res(contentBorder, Border.BackgroundProperty, "GARROREX.ContentBackground"), Border.BorderBrushProperty, "GARROREX.BorderSubtle");
+        rootGrid.Children.Add(contentBorder);
+
+        NameScope.SetNameScope(this, nameScope);
+        nameScope.Complete();
+    }
+}
