@@ -6,13 +6,159 @@ using Avalonia.Controls.Templates;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using Avalonia.Controls.Shapes;
+using Avalonia.Threading;
 using Material.Icons;
 using Material.Icons.Avalonia;
+using SelneVo.Suki.Models;
+using SelneVo.Suki.Services;
+using TalveRo.Helpers;
+using TalveRo.Services;
 
 namespace SelneVo.Suki.Views;
 
 public partial class AdminOverviewView : UserControl
 {
+    private readonly DispatcherTimer _timer = new() { Interval = TimeSpan.FromSeconds(60) };
+    private List<AdminPnlPoint> _pnl = new();
+    private bool _loading;
+
+    /// <summary>
+    /// The .axaml holds the two row templates; the page itself is PopulateLayout's. It loads each
+    /// time it is shown and every 60 seconds while shown.
+    /// </summary>
+    public AdminOverviewView()
+    {
+        InitializeComponent();
+        XamlClosure_11.Templates ??= ((StackPanel)Content!).Children.OfType<ItemsControl>().Select(i => i.ItemTemplate!).ToArray();
+        PopulateLayout(null!, this);
+        _timer.Tick += async (_, _) => await LoadAsync();
+        AttachedToVisualTree += async (_, _) =>
+        {
+            _timer.Start();
+            await LoadAsync();
+        };
+        DetachedFromVisualTree += (_, _) => _timer.Stop();
+    }
+
+    private async void Refresh_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await LoadAsync();
+
+    private async Task LoadAsync()
+    {
+        if (_loading)
+            return;
+        _loading = true;
+        try
+        {
+            var stats = await App.AdminApi.GetOverviewStatsAsync();
+            var status = await App.AdminApi.GetSystemStatusAsync();
+            var trades = await App.AdminApi.GetTodayTradesAsync();
+            var alerts = await App.AdminApi.GetAlertsAsync(1, 5, "unhandled");
+            var white = new ImmutableSolidColorBrush(uint.MaxValue);
+            SetText("ScannerStatusText", status.ScannerRunning ? "● 扫描器运行中" : "● 扫描器已停止").Foreground = white;
+            SetText("TradingStatusText", status.LiveTrading ? "● 实盘交易" : "● 模拟交易").Foreground = white;
+            SetText("GateStatusText", status.GateOk ? $"● 交易所正常 {status.GateLatencyMs} ms" : "● 交易所异常").Foreground = white;
+            SetText("UpdatedText", "更新于 " + DateTime.Now.ToString("HH:mm:ss"));
+            this.Get<Border>("EmergencyPanel").IsVisible = status.EmergencyStop;
+
+            SetText("TotalUsersText", stats.TotalUsers.ToString());
+            SetText("TotalUsersNote", $"+{stats.TodayNew} 今日");
+            SetText("TodayNewText", stats.TodayNew.ToString());
+            SetText("ActiveTodayText", stats.ActiveToday.ToString());
+            SetText("PositionCountText", stats.TotalPositions.ToString());
+            SetText("TodayClosedText", stats.TodayClosedCount.ToString());
+            SetText("ActiveRateText", stats.TotalUsers > 0 ? Format.Percent(stats.ActiveToday * 100.0 / stats.TotalUsers, 1) : "—");
+            SetText("TodayProfitText", stats.TodayProfitText).Foreground = ProfitBrush(stats.TodayProfit);
+            SetText("AllProfitText", stats.TotalProfitText).Foreground = ProfitBrush(stats.TotalProfit);
+            SetText("AllProfitCountText", $"{stats.TotalProfitCount} 笔平仓 · {stats.TotalProfitUsers} 位用户");
+            SetText("AllAssetsText", stats.TotalAssetsText);
+            SetText("CodesText", $"{stats.UsedCodes}/{stats.TotalCodes}");
+            SetText("CodesNoteText", $"剩余 {stats.TotalCodes - stats.UsedCodes} 个可用");
+
+            SetText("HealthScannerText", status.ScannerRunning ? "运行中" : "已停止");
+            SetText("HealthScannerNote", status.EmergencyStop ? "紧急停止" : "正常扫描");
+            SetText("HealthWorkerText", status.WorkerCount.ToString());
+            SetText("HealthGateText", status.GateOk ? $"{status.GateLatencyMs} ms" : "异常");
+            SetText("HealthMemoryText", Format.Number(status.MemoryMb, 0) + " MB");
+            SetText("HealthMemoryNote", "服务进程占用");
+            SetText("HealthCpuText", Format.Percent(status.CpuPct, 1));
+            SetText("HealthDiskText", Format.Percent(status.DiskPct, 1));
+            SetText("HealthDiskNote", $"剩余 {Format.Number(status.DiskFreeGb, 1)} GB");
+            SetText("HealthUptimeText", status.UptimeText);
+            SetText("CpuUsageText", Format.Percent(status.CpuPct, 1));
+            SetText("MemoryUsageText", Format.Percent(status.MemPct, 1));
+            SetText("DiskUsageText", Format.Percent(status.DiskPct, 1));
+
+            var leaders = stats.TopUsers.Take(5).Select((u, i) => new AdminLeaderboardRow($"#{i + 1}",
+                string.IsNullOrWhiteSpace(u.NickName) ? u.Username : u.NickName,
+                $"{u.Username} · {u.SubCount} 个子账户", u.ProfitText, ProfitBrush(u.Profit))).ToList();
+            this.Get<ItemsControl>("LeaderboardItems").ItemsSource = leaders;
+            this.Get<TextBlock>("LeaderboardEmptyText").IsVisible = leaders.Count == 0;
+            SetText("AlertSummaryText", $"{alerts.Total} 条未处理");
+            this.Get<ItemsControl>("AlertItems").ItemsSource = alerts.List;
+            SetText("TodayBuyText", trades.Buy.ToString());
+            SetText("TodayAddText", trades.Add.ToString());
+            SetText("TodaySellText", trades.Sell.ToString());
+
+            _pnl = stats.PnlTrend;
+            DrawChart();
+            this.Get<Border>("ErrorPanel").IsVisible = false;
+        }
+        catch (ApiException ex)
+        {
+            SetText("ErrorText", "加载失败：" + ex.Message);
+            this.Get<Border>("ErrorPanel").IsVisible = true;
+        }
+        finally
+        {
+            _loading = false;
+        }
+    }
+
+    private TextBlock SetText(string name, string text)
+    {
+        var block = this.Get<TextBlock>(name);
+        block.Text = text;
+        return block;
+    }
+
+    private static IBrush ProfitBrush(double value) => ThemeManager.GetBrush(value >= 0 ? "GARROREX.AdminPositiveText" : "GARROREX.LossText");
+
+    private void Chart_SizeChanged(object? sender, SizeChangedEventArgs e) => DrawChart();
+
+    /// <summary>The 7-day closed PnL as bars around a zero line, each with its figure and date.</summary>
+    private void DrawChart()
+    {
+        var canvas = this.Get<Canvas>("PnlCanvas");
+        canvas.Children.Clear();
+        double width = canvas.Bounds.Width, height = canvas.Bounds.Height;
+        if (_pnl.Count == 0 || width <= 0 || height <= 0)
+            return;
+        var max = Math.Max(_pnl.Max(p => Math.Abs(p.Profit)), 1e-9);
+        var hasLoss = _pnl.Any(p => p.Profit < 0);
+        var zero = hasLoss ? (height - 40) / 2 + 18 : height - 22;
+        var scale = (hasLoss ? (height - 40) / 2 : height - 40) / max;
+        var slot = width / _pnl.Count;
+        var axis = new Line { StartPoint = new Point(0, zero), EndPoint = new Point(width, zero), StrokeThickness = 1 };
+        canvas.Children.Add(WithResource(axis, Shape.StrokeProperty, "GARROREX.BorderSubtle"));
+        for (var i = 0; i < _pnl.Count; i++)
+        {
+            var point = _pnl[i];
+            var bar = new Rectangle { Width = slot * 0.5, Height = Math.Max(1, Math.Abs(point.Profit) * scale), Fill = ProfitBrush(point.Profit), RadiusX = 3, RadiusY = 3 };
+            Canvas.SetLeft(bar, slot * (i + 0.25));
+            Canvas.SetTop(bar, point.Profit >= 0 ? zero - bar.Height : zero);
+            canvas.Children.Add(bar);
+            var figure = new TextBlock { Text = Format.Number(point.Profit, 2), FontSize = 11, Width = slot, TextAlignment = TextAlignment.Center };
+            Canvas.SetLeft(figure, slot * i);
+            Canvas.SetTop(figure, point.Profit >= 0 ? zero - bar.Height - 16 : zero + bar.Height + 2);
+            canvas.Children.Add(figure);
+            var date = new TextBlock { Text = point.Date.Length >= 10 ? point.Date[5..10] : point.Date, FontSize = 11, Width = slot, TextAlignment = TextAlignment.Center, Classes = { "premium-note" } };
+            Canvas.SetLeft(date, slot * i);
+            Canvas.SetTop(date, height - 16);
+            canvas.Children.Add(date);
+        }
+    }
+
     /// <summary>
     /// Builds the whole overview tree in code and registers every control that code-behind looks up
     /// by name; the names passed to Named are the lookup keys, so renaming one here breaks any
@@ -482,4 +628,14 @@ public partial class AdminOverviewView : UserControl
             Spacing = 8,
             Children = { Note(label), value }
         };
+}
+
+/// <summary>Hands out the overview's two row templates, read from its .axaml: 1 the leaderboard row, 2 the alert row.</summary>
+internal static class XamlClosure_11
+{
+    internal static Avalonia.Controls.Templates.IDataTemplate[]? Templates;
+
+    public static Control Build_1(IServiceProvider _) => Templates![0].Build(null)!;
+
+    public static Control Build_2(IServiceProvider _) => Templates![1].Build(null)!;
 }

@@ -22,6 +22,7 @@ public sealed class AdminShellView : UserControl
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["overview"] = () => new AdminOverviewView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
