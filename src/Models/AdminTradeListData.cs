@@ -69,6 +69,7 @@ public sealed class AdminTradeItem
     /// </summary>
     public bool IsProfit => Profit >= 0;
     public bool IsLoss => Profit < 0;
+    public bool HasProfit => Profit.HasValue;
     public bool IsFilled => Status == "filled";
     public bool IsFailed => Status == "failed" || Status == "rejected";
 }

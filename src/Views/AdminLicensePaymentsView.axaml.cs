@@ -15,7 +15,7 @@ public partial class AdminLicensePaymentsView : UserControl
     private static readonly TimeSpan LoadTimeout = TimeSpan.FromSeconds(12);
 
     private readonly SemaphoreSlim _loadLock = new(1, 1);
-    private readonly CancellationTokenSource _lifetime = new();
+    private CancellationTokenSource _lifetime = new();
     private AdminLicensePaymentListData? _data;
     private AdminLicensePaymentEventListData? _events;
     private AdminLicenseChainTransactionListData? _unmatched;
@@ -26,7 +26,12 @@ public partial class AdminLicensePaymentsView : UserControl
     {
         InitializeComponent();
         _ready = true;
-        AttachedToVisualTree += (_, _) => _ = LoadAsync();
+        AttachedToVisualTree += (_, _) =>
+        {
+            // A detach cancelled the last one; a page shown again needs a fresh lifetime to load.
+            if (_lifetime.IsCancellationRequested) _lifetime = new();
+            _ = LoadAsync();
+        };
         DetachedFromVisualTree += (_, _) => _lifetime.Cancel();
     }
 
@@ -75,8 +80,8 @@ public partial class AdminLicensePaymentsView : UserControl
 
         RefreshButton.IsEnabled = false;
         WatcherText.Text = "正在读取支付数据...";
-        WatcherText.Foreground = GetBrush("L5B.TextDim");
-        WatcherDot.Fill = GetBrush("L5B.WarningText");
+        WatcherText.Foreground = GetBrush("GARROREX.TextDim");
+        WatcherDot.Fill = GetBrush("GARROREX.WarningText");
 
         var status = (StatusSelector.SelectedItem as ComboBoxItem)?.Tag?.ToString();
         var orderTask = CaptureAsync(() => App.AdminApi.GetLicensePaymentsAsync(1, 100, status, token));
@@ -140,8 +145,8 @@ public partial class AdminLicensePaymentsView : UserControl
         }
         else
         {
-            WatcherText.Foreground = GetBrush("L5B.TextPrimary");
-            WatcherDot.Fill = GetBrush("L5B.PositiveText");
+            WatcherText.Foreground = GetBrush("GARROREX.TextPrimary");
+            WatcherDot.Fill = GetBrush("GARROREX.PositiveText");
         }
         RefreshButton.IsEnabled = true;
         RenderView();
@@ -161,8 +166,8 @@ public partial class AdminLicensePaymentsView : UserControl
     private void ShowLoadError(string message)
     {
         WatcherText.Text = "加载失败：" + message;
-        WatcherText.Foreground = GetBrush("L5B.LossText");
-        WatcherDot.Fill = GetBrush("L5B.LossText");
+        WatcherText.Foreground = GetBrush("GARROREX.LossText");
+        WatcherDot.Fill = GetBrush("GARROREX.LossText");
         RefreshButton.IsEnabled = true;
     }
 

@@ -23,6 +23,8 @@ public sealed class AdminShellView : UserControl
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
         ["overview"] = () => new AdminOverviewView(),
+        ["trades"] = () => new AdminTradesView(),
+        ["payments"] = () => new AdminLicensePaymentsView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();

@@ -43,6 +43,8 @@ public static class StandInServer
         // Each part of the API maps its user endpoints on `user` and its admin endpoints on `admin`.
         UserEndpoints.Map(user, store);
         AdminOverviewEndpoints.Map(admin, store);
+        AdminTradeEndpoints.Map(admin, store);
+        AdminPaymentEndpoints.Map(admin, store);
         return app;
     }
 }

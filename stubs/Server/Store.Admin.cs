@@ -1,4 +1,5 @@
-// Stand-in store: what the admin pages read (seed keys trades, admin_alerts, system_status).
+// Stand-in store: what the admin pages read (seed keys trades, admin_alerts, system_status,
+// payment_orders, payment_events, chain_transactions, payment_watcher).
 namespace StandIn;
 
 public sealed partial class Store
@@ -7,6 +8,10 @@ public sealed partial class Store
     public List<TradeRec> Trades { get; set; } = new();
     public List<AdminAlertRec> AdminAlerts { get; set; } = new();
     public SystemStateRec SystemStatus { get; set; } = new();
+    public List<PaymentOrderRec> PaymentOrders { get; set; } = new();
+    public List<PaymentEventRec> PaymentEvents { get; set; } = new();
+    public List<ChainTransactionRec> ChainTransactions { get; set; } = new();
+    public PaymentWatcherRec PaymentWatcher { get; set; } = new();
 }
 
 public sealed class TradeRec
@@ -20,6 +25,7 @@ public sealed class TradeRec
     public double Amount { get; set; }
     public double? Profit { get; set; }
     public string Reason { get; set; } = "";
+    public string Status { get; set; } = "filled";
     public string Time { get; set; } = "";
 
     public DateTime At => DateTime.Parse(Time);
@@ -46,4 +52,59 @@ public sealed class SystemStateRec
     public int GateLatencyMs { get; set; }
     public bool EmergencyStop { get; set; }
     public int WorkerCount { get; set; }
+}
+
+/// <summary>A licence payment order as the admin sees it; a pending order past ExpiresAt counts as expired.</summary>
+public sealed class PaymentOrderRec
+{
+    public long Id { get; set; }
+    public string OrderNo { get; set; } = "";
+    public int UserId { get; set; }
+    public int? TargetUserId { get; set; }
+    public string PlanName { get; set; } = "";
+    public string PayableAmount { get; set; } = "";
+    /// <summary>pending, grace, confirming, applied, expired or review.</summary>
+    public string Status { get; set; } = "pending";
+    public string TxHash { get; set; } = "";
+    public string CreatedAt { get; set; } = "";
+    public string ExpiresAt { get; set; } = "";
+    public string AppliedAt { get; set; } = "";
+    public bool AppliedPermanent { get; set; }
+    public string ResultExpireAt { get; set; } = "";
+
+    public string State => Status == "pending" && ExpiresAt != "" && DateTime.Parse(ExpiresAt) < DateTime.Now ? "expired" : Status;
+}
+
+public sealed class PaymentEventRec
+{
+    public long Id { get; set; }
+    public long? OrderId { get; set; }
+    public string EventType { get; set; } = "";
+    public string StatusBefore { get; set; } = "";
+    public string StatusAfter { get; set; } = "";
+    public string Message { get; set; } = "";
+    public string TxHash { get; set; } = "";
+    public string CreatedAt { get; set; } = "";
+}
+
+public sealed class ChainTransactionRec
+{
+    public long Id { get; set; }
+    public string TxHash { get; set; } = "";
+    public string FromAddress { get; set; } = "";
+    public string Amount { get; set; } = "";
+    public string BlockTimestamp { get; set; } = "";
+    /// <summary>matched or unmatched.</summary>
+    public string Status { get; set; } = "unmatched";
+    public int Confirmations { get; set; }
+}
+
+public sealed class PaymentWatcherRec
+{
+    public bool Enabled { get; set; }
+    public string WalletAddress { get; set; } = "";
+    /// <summary>running, waiting_config or error.</summary>
+    public string Status { get; set; } = "";
+    public string LastScan { get; set; } = "";
+    public string Error { get; set; } = "";
 }
