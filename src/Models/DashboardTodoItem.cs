@@ -27,17 +27,17 @@ public sealed class DashboardTodoItem
     /// </summary>
     public IBrush AccentBrush => ThemeManager.GetBrush(Level switch
     {
-        0 => "L5B.LossText",
-        1 => "L5B.WarningText",
-        2 => "L5B.AccentText",
-        _ => "L5B.PositiveText",
+        0 => "GARROREX.LossText",
+        1 => "GARROREX.WarningText",
+        2 => "GARROREX.AccentText",
+        _ => "GARROREX.PositiveText",
     });
 
     public IBrush BackgroundBrush => ThemeManager.GetBrush(Level switch
     {
-        0 => "L5B.LossBackground",
-        1 => "L5B.WarningBackground",
-        2 => "L5B.NeutralTagBackground",
-        _ => "L5B.PositiveBackground",
+        0 => "GARROREX.LossBackground",
+        1 => "GARROREX.WarningBackground",
+        2 => "GARROREX.NeutralTagBackground",
+        _ => "GARROREX.PositiveBackground",
     });
 }

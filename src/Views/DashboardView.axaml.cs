@@ -76,6 +76,8 @@ public partial class DashboardView : UserControl
     public DashboardView()
     {
         InitializeComponent();
+        // Loads when first shown and again each time the shell shows the page anew.
+        AttachedToVisualTree += (_, _) => _ = LoadAsync();
     }
 
     /// <summary>
@@ -743,7 +745,7 @@ public partial class DashboardView : UserControl
         TodoCountText = Named(Themed(new TextBlock { Text = "0 项", FontSize = 12 }, TextBlock.ForegroundProperty, "GARROREX.Accent"), "TodoCountText");
         TodoItems = Named(new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildTodoItem()),
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSignalCard()),
         }, "TodoItems");
         TodoEmptyText = Named(Themed(new TextBlock
         {

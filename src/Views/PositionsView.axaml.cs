@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
@@ -8,13 +9,294 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Styling;
 using Material.Icons;
 using Material.Icons.Avalonia;
+using SelneVo.Suki.Services;
+using TalveRo.Helpers;
+using TalveRo.Models;
 
 namespace SelneVo.Suki.Views;
 
 public partial class PositionsView : UserControl
 {
+    private readonly NameScope _nameScope = new();
+    private TextBlock SummaryText = null!;
+    private Border ErrorPanel = null!;
+    private TextBlock ErrorText = null!;
+    private ItemsControl PositionList = null!;
+    private TextBlock EmptyText = null!;
+    private Grid DetailOverlay = null!;
+    private TextBlock DetailTitleText = null!;
+    private TextBlock DetailBalanceText = null!;
+    private TextBlock DetailActualText = null!;
+    private TextBlock DetailUntrackedText = null!;
+    private TextBlock DetailEntryText = null!;
+    private Button ClosePositionButton = null!;
+    private StackPanel ConfirmPanel = null!;
+    private TextBlock ConfirmText = null!;
+
+    /// <summary>The holding whose details are open.</summary>
+    private Holding? _selected;
+
+    public PositionsView()
+    {
+        // The card builder reads these converters from the page's resources.
+        Resources["ProfitForeground"] = new FuncValueConverter<double, IBrush>(v => ThemeManager.GetBrush(v >= 0 ? "GARROREX.PositiveText" : "GARROREX.LossText"));
+        Resources["AssetBackground"] = new AssetBackgroundConverter();
+        Resources["AssetForeground"] = new AssetForegroundConverter();
+        AddViewStyles();
+        BuildLayout();
+        // Loads when first shown and again each time the shell shows the page anew.
+        AttachedToVisualTree += (_, _) => _ = LoadAsync();
+    }
+
+    private T Named<T>(T element, string name) where T : StyledElement
+    {
+        element.Name = name;
+        _nameScope.Register(name, element);
+        return element;
+    }
+
+    private static T Themed<T>(T element, AvaloniaProperty property, string resourceKey) where T : StyledElement
+    {
+        element.Bind(property, element.GetResourceObservable(resourceKey));
+        return element;
+    }
+
+    private static Setter ResourceSetter(AvaloniaProperty property, string key) => new(property, new DynamicResourceExtension(key));
+
+    private void AddStyle(Func<Selector?, Selector> selector, params Setter[] setters)
+    {
+        var style = new Style(selector);
+        foreach (var setter in setters)
+            style.Setters.Add(setter);
+        Styles.Add(style);
+    }
+
+    /// <summary>The style classes that the position card uses.</summary>
+    private void AddViewStyles()
+    {
+        AddStyle(x => x.OfType<Border>().Class("position-card"),
+            ResourceSetter(Border.BackgroundProperty, "GARROREX.PanelRaised"),
+            ResourceSetter(Border.BorderBrushProperty, "GARROREX.Border"),
+            new Setter(Border.BorderThicknessProperty, new Thickness(1)),
+            new Setter(Border.CornerRadiusProperty, new CornerRadius(16)),
+            new Setter(Visual.ClipToBoundsProperty, true),
+            new Setter(Layoutable.MarginProperty, new Thickness(6)),
+            new Setter(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)));
+        AddStyle(x => x.OfType<Border>().Class("position-card").Class(":pointerover"),
+            ResourceSetter(Border.BorderBrushProperty, "GARROREX.Accent"));
+        AddStyle(x => x.OfType<Border>().Class("status-tag"),
+            ResourceSetter(Border.BackgroundProperty, "GARROREX.WarningBackground"),
+            new Setter(Border.CornerRadiusProperty, new CornerRadius(6)),
+            new Setter(Border.PaddingProperty, new Thickness(6, 1)));
+        AddStyle(x => x.OfType<Border>().Class("status-tag").Descendant().OfType<TextBlock>(),
+            ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.WarningText"),
+            new Setter(TextBlock.FontSizeProperty, 11d));
+        AddStyle(x => x.OfType<Border>().Class("status-tag").Class("trailing"), ResourceSetter(Border.BackgroundProperty, "GARROREX.AccentSoft"));
+        AddStyle(x => x.OfType<Border>().Class("status-tag").Class("trailing").Descendant().OfType<TextBlock>(), ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.AccentText"));
+        AddStyle(x => x.OfType<Border>().Class("status-tag").Class("fixed"), ResourceSetter(Border.BackgroundProperty, "GARROREX.PositiveBackground"));
+        AddStyle(x => x.OfType<Border>().Class("status-tag").Class("fixed").Descendant().OfType<TextBlock>(), ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.PositiveText"));
+        AddStyle(x => x.OfType<TextBlock>().Class("card-label"),
+            ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.TextDim"), new Setter(TextBlock.FontSizeProperty, 11.5));
+        AddStyle(x => x.OfType<TextBlock>().Class("card-value"),
+            ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.TextPrimary"), new Setter(TextBlock.FontSizeProperty, 14d),
+            new Setter(TextBlock.FontWeightProperty, FontWeight.SemiBold), new Setter(Layoutable.MarginProperty, new Thickness(0, 3, 0, 0)));
+        AddStyle(x => x.OfType<TextBlock>().Class("card-footer-label"),
+            ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.TextDim"), new Setter(TextBlock.FontSizeProperty, 10.5));
+        AddStyle(x => x.OfType<TextBlock>().Class("card-footer-value"),
+            ResourceSetter(TextBlock.ForegroundProperty, "GARROREX.TextSecondary"), new Setter(TextBlock.FontSizeProperty, 12.5),
+            new Setter(TextBlock.FontWeightProperty, FontWeight.SemiBold));
+    }
+
+    /// <summary>A summary line with refresh, the error banner, the cards and their empty text, and the details dialog over them.</summary>
+    private void BuildLayout()
+    {
+        SummaryText = Named(Themed(new TextBlock { FontSize = 13 }, TextBlock.ForegroundProperty, "GARROREX.TextDim"), "SummaryText");
+        var refresh = new Button { Content = "刷新", Classes = { "Flat", "Rounded" }, VerticalAlignment = VerticalAlignment.Center };
+        refresh.Click += Refresh_Click;
+        Grid.SetColumn(refresh, 1);
+        ErrorText = Named(new TextBlock { Foreground = new ImmutableSolidColorBrush(0xFFB33A3A), TextWrapping = TextWrapping.Wrap }, "ErrorText");
+        ErrorPanel = Named(new Border
+        {
+            IsVisible = false,
+            Background = new ImmutableSolidColorBrush(0x12D14343),
+            CornerRadius = new CornerRadius(12),
+            Padding = new Thickness(14),
+            Child = ErrorText,
+        }, "ErrorPanel");
+        PositionList = Named(new ItemsControl
+        {
+            ItemsPanel = new FuncTemplate<Panel?>(() => new UniformGrid { Columns = 2 }),
+            ItemTemplate = new FuncDataTemplate<Holding>((_, _) => BuildPositionCard()),
+        }, "PositionList");
+        EmptyText = Named(Themed(new TextBlock
+        {
+            Text = "暂无持仓",
+            FontSize = 14,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            Margin = new Thickness(0, 40),
+            IsVisible = false,
+        }, TextBlock.ForegroundProperty, "GARROREX.TextDim"), "EmptyText");
+
+        var page = new ScrollViewer
+        {
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            Content = new StackPanel
+            {
+                Margin = new Thickness(22),
+                Spacing = 14,
+                Children =
+                {
+                    new Grid
+                    {
+                        ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+                        Children =
+                        {
+                            new StackPanel
+                            {
+                                Spacing = 4,
+                                Children = { new TextBlock { Text = "持仓明细", FontSize = 18, FontWeight = FontWeight.SemiBold }, SummaryText },
+                            },
+                            refresh,
+                        },
+                    },
+                    ErrorPanel,
+                    PositionList,
+                    EmptyText,
+                },
+            },
+        };
+
+        DetailTitleText = Named(new TextBlock { FontSize = 18, FontWeight = FontWeight.SemiBold }, "DetailTitleText");
+        DetailBalanceText = Named(Themed(new TextBlock { FontSize = 13, TextWrapping = TextWrapping.Wrap }, TextBlock.ForegroundProperty, "GARROREX.WarningText"), "DetailBalanceText");
+        DetailActualText = Named(new TextBlock { FontWeight = FontWeight.SemiBold }, "DetailActualText");
+        DetailUntrackedText = Named(new TextBlock { FontWeight = FontWeight.SemiBold }, "DetailUntrackedText");
+        DetailEntryText = Named(new TextBlock { FontWeight = FontWeight.SemiBold }, "DetailEntryText");
+        ClosePositionButton = Named(new Button { Classes = { "Flat", "Rounded", "danger" } }, "ClosePositionButton");
+        ClosePositionButton.Click += ClosePosition_Click;
+        var closeDetail = new Button { Content = "关闭", Classes = { "Flat", "Rounded" } };
+        closeDetail.Click += (_, _) => DetailOverlay.IsVisible = false;
+        ConfirmText = Named(new TextBlock { TextWrapping = TextWrapping.Wrap }, "ConfirmText");
+        var cancelClose = new Button { Content = "取消", Classes = { "Flat", "Rounded" } };
+        cancelClose.Click += (_, _) => ConfirmPanel.IsVisible = false;
+        var confirmClose = Named(new Button { Content = "确认平仓", Classes = { "Flat", "Rounded", "danger" } }, "ConfirmCloseButton");
+        confirmClose.Click += ConfirmClose_Click;
+        ConfirmPanel = Named(new StackPanel
+        {
+            Spacing = 10,
+            IsVisible = false,
+            Children =
+            {
+                ConfirmText,
+                new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right, Children = { cancelClose, confirmClose } },
+            },
+        }, "ConfirmPanel");
+
+        StackPanel DetailRow(string label, TextBlock value) => new()
+        {
+            Orientation = Orientation.Horizontal,
+            Spacing = 12,
+            Children = { Themed(new TextBlock { Text = label, Width = 80 }, TextBlock.ForegroundProperty, "GARROREX.TextDim"), value },
+        };
+
+        var dialog = Themed(Themed(new Border
+        {
+            Width = 460,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center,
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(18),
+            Padding = new Thickness(22),
+            Child = new StackPanel
+            {
+                Spacing = 12,
+                Children =
+                {
+                    DetailTitleText,
+                    DetailBalanceText,
+                    DetailRow("实际数量", DetailActualText),
+                    DetailRow("未记账", DetailUntrackedText),
+                    DetailRow("入场时间", DetailEntryText),
+                    new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right, Children = { closeDetail, ClosePositionButton } },
+                    ConfirmPanel,
+                },
+            },
+        }, Border.BackgroundProperty, "GARROREX.PanelBackground"), Border.BorderBrushProperty, "GARROREX.BorderStrong");
+        DetailOverlay = Named(Themed(new Grid { IsVisible = false, Children = { dialog } }, Panel.BackgroundProperty, "GARROREX.ModalScrim"), "DetailOverlay");
+
+        Content = new Grid { Children = { page, DetailOverlay } };
+        NameScope.SetNameScope(this, _nameScope);
+        _nameScope.Complete();
+    }
+
+    /// <summary>Reads the holdings of the account that the session selects.</summary>
+    private async Task LoadAsync()
+    {
+        try
+        {
+            var holdings = await App.Api.GetHoldingsAsync();
+            var profit = holdings.Sum(h => h.Profit);
+            PositionList.ItemsSource = holdings;
+            EmptyText.IsVisible = holdings.Count == 0;
+            SummaryText.Text = $"共 {holdings.Count} 个持仓 · 市值 {Format.Usdt(holdings.Sum(h => h.ValueUsdt))} · 浮动盈亏 {(profit >= 0 ? "+" : "")}{Format.Usdt(profit)}";
+            ErrorPanel.IsVisible = false;
+        }
+        catch (Exception ex)
+        {
+            ErrorText.Text = ex.Message;
+            ErrorPanel.IsVisible = true;
+        }
+    }
+
+    private void Refresh_Click(object? sender, RoutedEventArgs e) => _ = LoadAsync();
+
+    /// <summary>Shows the details of the clicked card's holding.</summary>
+    private void Row_PointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (sender is not Control { Tag: Holding holding })
+            return;
+        _selected = holding;
+        DetailTitleText.Text = $"{holding.Symbol} · {holding.AccountDisplay}";
+        DetailBalanceText.Text = holding.BalanceNoteText;
+        DetailBalanceText.IsVisible = holding.BalanceNoteText.Length > 0;
+        DetailActualText.Text = holding.ActualAmountText;
+        DetailUntrackedText.Text = holding.UntrackedDetailText;
+        DetailEntryText.Text = Format.Date(holding.EntryTime);
+        // A holding that may not be closed shows why on its disabled button.
+        ClosePositionButton.Content = holding.CanClose ? "平仓" : holding.CloseBlockReason;
+        ClosePositionButton.IsEnabled = holding.CanClose;
+        ConfirmPanel.IsVisible = false;
+        DetailOverlay.IsVisible = true;
+    }
+
+    private void ClosePosition_Click(object? sender, RoutedEventArgs e)
+    {
+        if (_selected is not { CanClose: true } holding)
+            return;
+        ConfirmText.Text = $"确认按当前价格平仓 {holding.DisplaySymbol}（{Format.Number(holding.Amount, 4)}），预计盈亏 {holding.ProfitText}？";
+        ConfirmPanel.IsVisible = true;
+    }
+
+    private async void ConfirmClose_Click(object? sender, RoutedEventArgs e)
+    {
+        if (_selected is not { CanClose: true } holding)
+            return;
+        DetailOverlay.IsVisible = false;
+        try
+        {
+            await App.Api.ClosePositionAsync(holding.Id);
+            await LoadAsync();
+        }
+        catch (Exception ex)
+        {
+            ErrorText.Text = ex.Message;
+            ErrorPanel.IsVisible = true;
+        }
+    }
+
     /// <summary>
     /// Builds one open-position card entirely in code. Every binding has no explicit source, so
     /// values resolve against the card's inherited DataContext (one position item); the same

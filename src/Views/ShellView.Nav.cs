@@ -13,6 +13,8 @@ public partial class ShellView
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["dashboard"] = () => new DashboardView(),
+        ["positions"] = () => new PositionsView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
