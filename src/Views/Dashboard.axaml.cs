@@ -156,7 +156,7 @@ public partial class DashboardView : UserControl
         LicenseRemainingText.Text = license.RemainingText;
         LicenseExpireText.Text = license.IsPermanent ? license.ExpireAtText : "到期 " + license.ExpireAtText;
 
-        TotalValueText.Text = Format.Usdt(s.TotalValue);
+        TotalValueText.Text = Format.Number(s.TotalValue);
         TotalHoldingPnlText.Text = "持仓浮盈亏 " + Signed(s.TotalHoldingPnl);
         HoldingPnlHeroText.Text = Signed(s.TotalHoldingPnl);
         HoldingPnlScopeText.Text = $"现货 {Signed(s.SpotHoldingPnl)} · 合约 {Signed(s.ContractPnl)}";
@@ -192,15 +192,15 @@ public partial class DashboardView : UserControl
             items.Add(new DashboardTodoItem { Level = level, Icon = icon, Symbol = symbol, Description = description, Detail = detail });
 
         if (s.EmergencyStop)
-            Add(0, "⛔", "引擎", "紧急停止", "策略已紧急停止，不会开仓和平仓。");
+            Add(0, "✖", "引擎", "紧急停止", "策略已紧急停止，不会开仓和平仓。");
         else if (!s.EngineAlive)
-            Add(0, "⛔", "引擎", "未运行", "交易引擎没有心跳，持仓暂不受策略管理。");
+            Add(0, "✖", "引擎", "未运行", "交易引擎没有心跳，持仓暂不受策略管理。");
         if (!s.ExchangeOk)
             Add(1, "⚠", "交易所", "连接异常", "交易所接口不可用，请检查接口密钥。");
         if (license.IsExpired)
-            Add(0, "⏳", "授权", "已过期", "授权已过期，请续期后继续使用。");
+            Add(0, "◔", "授权", "已过期", "授权已过期，请续期后继续使用。");
         else if (license.IsExpiringSoon)
-            Add(1, "⏳", "授权", license.RemainingText, $"授权将于 {license.ExpireAtText} 到期，请及时续期。");
+            Add(1, "◔", "授权", license.RemainingText, $"授权将于 {license.ExpireAtText} 到期，请及时续期。");
         foreach (var h in data.Holdings)
         {
             if (h.HasBalanceShortfall)
@@ -208,10 +208,10 @@ public partial class DashboardView : UserControl
             if (h.HasUntrackedBalance)
                 Add(2, "ℹ", h.DisplaySymbol, "未记账余额", h.BalanceNoteText);
             if (!h.CanClose)
-                Add(2, "🔒", h.DisplaySymbol, "暂不可平仓", h.CloseBlockReason);
+                Add(2, "⊘", h.DisplaySymbol, "暂不可平仓", h.CloseBlockReason);
         }
         foreach (var c in data.PendingCandidates)
-            Add(3, "👀", c.DisplaySymbol, "待入场观察", $"累计跌幅 {c.DropText} · 距反弹 {c.ReboundDistanceText} · 已观察 {c.PendingDaysText}");
+            Add(3, "◎", c.DisplaySymbol, "待入场观察", $"累计跌幅 {c.DropText} · 距反弹 {c.ReboundDistanceText} · 已观察 {c.PendingDaysText}");
         return items.OrderBy(i => i.Level).ToList();
     }
 

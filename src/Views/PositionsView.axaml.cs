@@ -88,6 +88,7 @@ public partial class PositionsView : UserControl
             new Setter(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)));
         AddStyle(x => x.OfType<Border>().Class("position-card").Class(":pointerover"),
             ResourceSetter(Border.BorderBrushProperty, "GARROREX.Accent"));
+        AddStyle(x => x.OfType<Border>().Class("account-chip"), new Setter(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Left));
         AddStyle(x => x.OfType<Border>().Class("status-tag"),
             ResourceSetter(Border.BackgroundProperty, "GARROREX.WarningBackground"),
             new Setter(Border.CornerRadiusProperty, new CornerRadius(6)),
