@@ -134,10 +134,12 @@ public partial class DashboardView : UserControl
         var hour = DateTime.Now.Hour;
         GreetingText.Text = (hour < 12 ? "上午好，" : hour < 18 ? "下午好，" : "晚上好，") + name;
         AvatarText.Text = name.Length > 0 ? name[..1].ToUpperInvariant() : "?";
+        static string AccountName(PositionByAccount a) => string.IsNullOrWhiteSpace(a.NickName) ? a.UserName : a.NickName;
         var sub = s.PositionByAccount.FirstOrDefault(a => a.UserId == session.SubUserId);
+        var own = sub ?? s.PositionByAccount.FirstOrDefault(a => a.UserName == session.UserName);
         ScopeText.Text = sub != null
-            ? "子账户 " + (string.IsNullOrWhiteSpace(sub.NickName) ? sub.UserName : sub.NickName)
-            : s.PositionByAccount.Count > 1 ? $"主账户及 {s.PositionByAccount.Count - 1} 个子账户汇总" : "主账户";
+            ? "子账户 " + AccountName(sub)
+            : s.PositionByAccount.Count > 1 ? $"主账户及 {s.PositionByAccount.Count - 1} 个子账户汇总" : "当前账户";
 
         var engine = s.EmergencyStop ? "紧急停止" : s.EngineAlive ? "运行中" : "已停止";
         HeroEngineText.Text = "引擎 " + engine;
@@ -166,7 +168,7 @@ public partial class DashboardView : UserControl
 
         // The asset card shows the selected account alone; the metric cards above sum its scope.
         var asset = s.AccountAsset;
-        AssetStructureNote.Text = $"{(sub == null ? "主账户" : "子账户")} · 持仓 {s.PositionCount} 个";
+        AssetStructureNote.Text = $"{(own == null ? name : AccountName(own))} · 持仓 {own?.Count ?? s.PositionCount} 个";
         CardTotalValueText.Text = Format.Number(asset.TotalValue);
         CardTotalPnlText.Text = "持仓浮盈亏 " + Signed(asset.TotalHoldingPnl);
         SpotUsdtLabel.Text = "现货 USDT";
