@@ -51,6 +51,7 @@ public static class StandInServer
         AdminOverviewEndpoints.Map(admin, store);
         AdminTradeEndpoints.Map(admin, store);
         AdminPaymentEndpoints.Map(admin, store);
+        TradingEndpoints.Map(user, store);
         return app;
     }
 }
