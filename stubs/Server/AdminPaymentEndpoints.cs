@@ -10,7 +10,7 @@ public static class AdminPaymentEndpoints
     {
         admin.MapGet("/license-payment-orders", (HttpContext context, int? page, int? page_size, string? status) =>
         {
-            var orders = store.PaymentOrders;
+            var orders = store.LicenseOrders;
             var today = orders.Where(o => o.State == "applied" && o.AppliedAt != "" && DateTime.Parse(o.AppliedAt) >= DateTime.Today).ToList();
             var rows = orders.Where(o => status == null || o.State == status).OrderByDescending(o => o.CreatedAt).ToList();
             var size = page_size ?? 100;
@@ -64,7 +64,7 @@ public static class AdminPaymentEndpoints
             return Api.Ok(context, new
             {
                 enabled = w.Enabled,
-                pending_orders = store.PaymentOrders.Count(o => o.State is "pending" or "grace" or "confirming"),
+                pending_orders = store.LicenseOrders.Count(o => o.State is "pending" or "grace" or "confirming"),
                 wallet_address = w.WalletAddress,
                 status = w.Status,
                 last_scan = w.LastScan,

@@ -43,6 +43,8 @@ public static class LicenseEndpoints
             var number = store.LicenseOrders.Count + 1;
             var order = new LicenseOrderRec
             {
+                Id = store.NextId(store.LicenseOrders, o => o.Id),
+                CreatedAt = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
                 OrderNo = $"LP{DateTime.Now:yyyyMMddHHmmss}{number:0000}",
                 UserId = Store.Caller(context).Id,
                 PlanCode = plan.Code,

@@ -1,5 +1,5 @@
 // Stand-in store: what the admin pages read (seed keys trades, admin_alerts, system_status,
-// payment_orders, payment_events, chain_transactions, payment_watcher).
+// payment_events, chain_transactions, payment_watcher).
 namespace StandIn;
 
 public sealed partial class Store
@@ -8,7 +8,6 @@ public sealed partial class Store
     public List<TradeRec> Trades { get; set; } = new();
     public List<AdminAlertRec> AdminAlerts { get; set; } = new();
     public SystemStateRec SystemStatus { get; set; } = new();
-    public List<PaymentOrderRec> PaymentOrders { get; set; } = new();
     public List<PaymentEventRec> PaymentEvents { get; set; } = new();
     public List<ChainTransactionRec> ChainTransactions { get; set; } = new();
     public PaymentWatcherRec PaymentWatcher { get; set; } = new();
@@ -55,26 +54,6 @@ public sealed class SystemStateRec
 }
 
 /// <summary>A licence payment order as the admin sees it; a pending order past ExpiresAt counts as expired.</summary>
-public sealed class PaymentOrderRec
-{
-    public long Id { get; set; }
-    public string OrderNo { get; set; } = "";
-    public int UserId { get; set; }
-    public int? TargetUserId { get; set; }
-    public string PlanName { get; set; } = "";
-    public string PayableAmount { get; set; } = "";
-    /// <summary>pending, grace, confirming, applied, expired or review.</summary>
-    public string Status { get; set; } = "pending";
-    public string TxHash { get; set; } = "";
-    public string CreatedAt { get; set; } = "";
-    public string ExpiresAt { get; set; } = "";
-    public string AppliedAt { get; set; } = "";
-    public bool AppliedPermanent { get; set; }
-    public string ResultExpireAt { get; set; } = "";
-
-    public string State => Status == "pending" && ExpiresAt != "" && DateTime.Parse(ExpiresAt) < DateTime.Now ? "expired" : Status;
-}
-
 public sealed class PaymentEventRec
 {
     public long Id { get; set; }

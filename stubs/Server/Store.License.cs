@@ -22,6 +22,7 @@ public sealed partial class Store
         var from = DateTime.TryParse(user.ExpireAt, CultureInfo.InvariantCulture, out var at) && at > DateTime.Now ? at : DateTime.Now;
         user.ExpireAt = plan.DurationDays is int days ? from.AddDays(days).ToString("yyyy-MM-ddTHH:mm:ss") : "";
         order.Status = "applied";
+        order.AppliedAt = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
         order.ResultExpireAt = user.ExpireAt;
         order.AppliedDays = plan.DurationDays;
         order.AppliedPermanent = plan.DurationDays == null;
@@ -42,8 +43,11 @@ public sealed class LicensePlanRec
 /// <summary>A payment order, written as the reply as it stands.</summary>
 public sealed class LicenseOrderRec
 {
+    public int Id { get; set; }
     public string OrderNo { get; set; } = "";
     public int UserId { get; set; }
+    /// <summary>The account the licence is for, when not the buyer.</summary>
+    public int? TargetUserId { get; set; }
     public string PlanCode { get; set; } = "";
     public string PlanName { get; set; } = "";
     public string PayableAmount { get; set; } = "";
@@ -52,10 +56,15 @@ public sealed class LicenseOrderRec
     /// <summary>pending, then expired when its time runs out; applied only through MarkOrderPaid.</summary>
     public string Status { get; set; } = "pending";
     public string ExpiresAt { get; set; } = "";
+    public string CreatedAt { get; set; } = "";
+    public string AppliedAt { get; set; } = "";
+    public string TxHash { get; set; } = "";
     public string? ResultExpireAt { get; set; }
     public int? AppliedDays { get; set; }
     public bool AppliedPermanent { get; set; }
 
     public string QrPayload => $"tron:{DepositAddress}?amount={PayableAmount}";
+    /// <summary>The status as of now: a pending order whose time has run out is expired.</summary>
+    public string State => Status == "pending" && RemainingSeconds == 0 ? "expired" : Status;
     public int RemainingSeconds => Math.Max(0, (int)(DateTime.Parse(ExpiresAt, CultureInfo.InvariantCulture) - DateTime.Now).TotalSeconds);
 }

@@ -65,7 +65,7 @@ public class AdminRecordsTests
         Assert.Equal("LP20261201003", Assert.Single((IEnumerable<AdminLicensePaymentItem>)orders.ItemsSource!).OrderNo);
 
         shell.NavigateTo("overview");
-        TestApp.Store.PaymentOrders.Add(new PaymentOrderRec { Id = 9, OrderNo = "LP9", UserId = 2, PayableAmount = "1.00", Status = "review", CreatedAt = "2026-01-01T00:00:00" });
+        TestApp.Store.LicenseOrders.Add(new LicenseOrderRec { Id = 9, OrderNo = "LP9", UserId = 2, PayableAmount = "1.00", Status = "review", CreatedAt = "2026-01-01T00:00:00" });
         shell.NavigateTo("payments");
         await Ui.WaitUntil(() => Ui.Find<TextBlock>(page, "ReviewText").Text == "2");
     }

@@ -73,11 +73,11 @@ public class ShellTests
         plans.SelectedIndex = 0;
         Ui.Click(shell.Get<Button>("LicenseCreateOrderButton"));
         await Ui.WaitUntil(() => shell.Get<Border>("LicensePaymentPanel").IsVisible);
-        Assert.Equal("29.9001 USDT", shell.Get<TextBlock>("LicensePaymentAmountText").Text);
+        Assert.Equal("29.9006 USDT", shell.Get<TextBlock>("LicensePaymentAmountText").Text);
         Assert.Equal(TestApp.Store.LicenseDepositAddress, shell.Get<TextBox>("LicensePaymentAddressBox").Text);
         Assert.Equal("等待支付", shell.Get<TextBlock>("LicensePaymentStatusText").Text);
 
-        TestApp.Store.MarkOrderPaid(TestApp.Store.LicenseOrders.Single().OrderNo);
+        TestApp.Store.MarkOrderPaid(TestApp.Store.LicenseOrders.Last().OrderNo);
         await Ui.WaitUntil(() => shell.Get<TextBlock>("LicenseTopText").Text == "授权剩余 30 天");
         Assert.Equal("支付成功，授权已生效", shell.Get<TextBlock>("LicensePaymentStatusText").Text);
     }
