@@ -26,8 +26,8 @@ public sealed class AdminApi
     /// With parentOnly true the query carries filter_mode=parent_only; with false the key is
     /// omitted entirely rather than sent with another value.
     /// </summary>
-    public Task<AdminUserListData> GetUsersAsync(int page = 1, int size = 20, string? keyword = null, string? role = null, string? enabled = null, bool parentOnly = true)
-        => _api.AdminGetAsync<AdminUserListData>("/v1/admin/users", Query(("page", page), ("size", size), ("keyword", keyword), ("role", role), ("enabled", enabled), ("filter_mode", parentOnly ? "parent_only" : null)));
+    public Task<AdminUserListData> GetUsersAsync(int page = 1, int size = 20, string? keyword = null, string? role = null, string? enabled = null, bool parentOnly = true, bool includeCount = false)
+        => _api.AdminGetAsync<AdminUserListData>("/v1/admin/users", Query(("page", page), ("size", size), ("keyword", keyword), ("role", role), ("enabled", enabled), ("filter_mode", parentOnly ? "parent_only" : null), ("include_count", includeCount ? "true" : null)));
     public Task<AdminCreateUserResult> CreateUserAsync(object payload) => _api.AdminPostAsync<AdminCreateUserResult>("/v1/admin/users", payload);
     public Task<object> UpdateUserAsync(int id, object payload) => _api.AdminPutAsync<object>($"/v1/admin/users/{id}", payload);
     public Task<object> DeleteUserAsync(int id) => _api.AdminDeleteAsync<object>($"/v1/admin/users/{id}");

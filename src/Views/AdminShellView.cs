@@ -22,6 +22,7 @@ public sealed class AdminShellView : UserControl
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["users"] = () => new AdminUsersView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
@@ -62,8 +63,7 @@ public sealed class AdminShellView : UserControl
     /// <summary>Shows one user's detail in the page host; the users entry stays active.</summary>
     public void ShowUserDetail(int id)
     {
-        // Issue 12 replaces this line with: this.Get<ContentControl>("PageHost").Content = new AdminUserDetailView(id);
-        this.Get<ContentControl>("PageHost").Content = null;
+        this.Get<ContentControl>("PageHost").Content = new AdminUserDetailView(id);
     }
 
     /// <summary>Back from a user's detail to the users page.</summary>

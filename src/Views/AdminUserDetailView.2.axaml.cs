@@ -6,7 +6,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
-using SelneVo.Suki.ViewModels;
 
 namespace SelneVo.Suki.Views;
 
@@ -39,8 +38,8 @@ public partial class AdminUserDetailView : UserControl
         };
         grid.Children.Add(avatar);
         // Resource binding rather than a one-off lookup, so the avatar background follows theme
-        // changes; it resolves only once the border is in a tree that holds "L5B.AccentSoft".
-        avatar.Bind(Border.BackgroundProperty, avatar.GetResourceObservable("L5B.AccentSoft"));
+        // changes; it resolves only once the border is in a tree that holds "GARROREX.AccentSoft".
+        avatar.Bind(Border.BackgroundProperty, avatar.GetResourceObservable("GARROREX.AccentSoft"));
 
         var initial = new TextBlock
         {
@@ -100,7 +99,7 @@ public partial class AdminUserDetailView : UserControl
         statusRow.Children.Add(positions);
         // PositionCount 3 shows as "持仓 3".
         positions.Bind(TextBlock.TextProperty, new ReflectionBinding("PositionCount") { StringFormat = "持仓 {0}" });
-        positions.Bind(TextBlock.ForegroundProperty, positions.GetResourceObservable("L5B.TextMuted"));
+        positions.Bind(TextBlock.ForegroundProperty, positions.GetResourceObservable("GARROREX.TextMuted"));
 
         // 盈亏
         var profitPill = new Border

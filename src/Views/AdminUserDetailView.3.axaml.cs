@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -8,11 +9,6 @@ namespace SelneVo.Suki.Views;
 
 public partial class AdminUserDetailView : UserControl
 {
-    public AdminUserDetailView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// One shared template builds a fresh row per item; bindings resolve against each item's data
     /// context.
@@ -64,7 +60,7 @@ public partial class AdminUserDetailView : UserControl
         createdAt.FontSize = 11;
         // The brush comes from a resource observable rather than a one-time lookup, so it follows
         // theme changes once the item is in the tree.
-        createdAt.Bind(TextBlock.ForegroundProperty, createdAt.GetResourceObservable("L5B.TextMuted"));
+        createdAt.Bind(TextBlock.ForegroundProperty, createdAt.GetResourceObservable("GARROREX.TextMuted"));
         createdAt.VerticalAlignment = VerticalAlignment.Center;
         grid.Children.Add(createdAt);
 

@@ -10,7 +10,8 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
-using SelneVo.Suki.Api;
+using SelneVo.Suki.Models;
+using SelneVo.Suki.Services;
 using Material.Icons;
 using Material.Icons.Avalonia;
 using SukiUI.Controls;
@@ -42,79 +43,88 @@ public partial class AdminUserDetailView : UserControl
     private TextBlock ErrorText = null!;
 
     /// <summary>
-    /// Builds the whole view in code, then fills it once from a user JSON object; nothing here
-    /// refreshes it afterwards. Missing fields fall back through
-    /// GetLong/GetDecimal/GetText/GetArray.
+    /// Builds the whole view in code, then fills it once from the user's detail and sub-accounts;
+    /// nothing here refreshes it afterwards.
     /// </summary>
-    public AdminUserDetailView(JsonElement userInfo)
+    public AdminUserDetailView(int id)
     {
         InitializeComponent();
-
-        TitleText.Text = $"用户详情 ID: {GetLong(userInfo, "id")}";
-        // Status 1 means enabled; any other value, including a missing one, is shown as disabled
-        // with the loss colours.
-        UserStatusBadge.Background = GetLong(userInfo, "status") == 1
-            ? GetBrush("GARROREX.PositiveBackground")
-            : GetBrush("GARROREX.LossBackground");
-        StatusText.Text = GetLong(userInfo, "status") == 1 ? "正常" : "禁用";
-        StatusText.Foreground = GetLong(userInfo, "status") == 1
-            ? GetBrush("GARROREX.AdminPositiveText")
-            : GetBrush("GARROREX.LossText");
-
-        AssetsText.Text = GetDecimal(userInfo, "assets").ToString("F2");
-        ProfitText.Text = GetDecimal(userInfo, "profitAmount").ToString("F2");
-        ProfitPctText.Text = $"{GetDecimal(userInfo, "profitPct"):F2}%";
-        ProfitPctText.Foreground = GetDecimal(userInfo, "profitPct") >= 0
-            ? GetBrush("GARROREX.AdminPositiveText")
-            : GetBrush("GARROREX.LossText");
-        // The card background reuses the text brushes rather than a background key, so a zero
-        // profit counts as positive and gets the positive brush.
-        ProfitCard.Background = GetDecimal(userInfo, "profitAmount") >= 0
-            ? GetBrush("GARROREX.AdminPositiveText")
-            : GetBrush("GARROREX.LossText");
-        ProfitNoteText.Text = $"收益 / 总资产 · ID {GetLong(userInfo, "id")}";
-        PositionsCountText.Text = GetLong(userInfo, "positionsCount").ToString();
-        WinRateText.Text = $"{GetDecimal(userInfo, "winRate"):F2}%";
-        // Assigning a looked-up brush replaces the dynamic binding set in InitializeComponent, so
-        // this text no longer follows theme changes.
-        WinRateText.Foreground = (IBrush)this.FindResource("GARROREX.AdminPositiveText")!;
-        WinRateNoteText.Text = $"{GetLong(userInfo, "winCount")} 胜 / {GetLong(userInfo, "lossCount")} 负";
-        BasicText.Text = BuildBasicText(userInfo);
-        ApiText.Text = BuildApiText(userInfo);
-        ConfigText.Text = BuildConfigText(userInfo);
-
-        // The item templates bind by property name, so these anonymous types must keep the Header
-        // and Body members.
-        PositionItems.ItemsSource = GetArray(userInfo, "positions").Select(pos => new
-        {
-            Header = GetText(pos, "instId", "Unknown"),
-            Body = $"{GetText(pos, "mode", "Unknown")} · 成本 {GetDecimal(pos, "cost"):F8} · 数量 {GetDecimal(pos, "size"):F8}"
-        }).ToList();
-
-        // Only this list carries a Foreground member, matching the template built with
-        // bindForeground set to true.
-        SubItems.ItemsSource = GetArray(userInfo, "subs").Select(sub =>
-        {
-            // A zero pnl is coloured as a gain.
-            var pnl = GetDecimal(sub, "pnl");
-            return new
-            {
-                Header = $"{GetText(sub, "subUid", "Unknown")} · {(GetLong(sub, "status") == 1 ? "正常" : "禁用")}",
-                Body = $"收益率 {GetDecimal(sub, "pnlRatio"):F2}% · 收益 {pnl:F2}",
-                Foreground = pnl >= 0
-                    ? (IBrush)this.FindResource("GARROREX.AdminPositiveText")!
-                    : (IBrush)this.FindResource("GARROREX.LossText")!
-            };
-        }).ToList();
-
-        // A log with no time still gets the separator, leaving the header ending in a dot and
-        // space.
-        LogItems.ItemsSource = GetArray(userInfo, "logs").Select(log => new
-        {
-            Header = GetText(log, "title", "日志") + " · " + GetText(log, "time"),
-            Body = GetText(log, "message", "最近日志")
-        }).ToList();
+        _ = LoadAsync(id);
     }
+
+    private async Task LoadAsync(int id)
+    {
+        try
+        {
+            var detail = await App.AdminApi.GetUserDetailAsync(id);
+            var subs = await App.AdminApi.GetSubAccountsAsync(id);
+            var pnl = detail.Pnl;
+            TitleText.Text = $"用户详情 ID: {detail.Basic.Id} · {detail.Basic.DisplayName}";
+            // A disabled user is shown with the loss colours.
+            UserStatusBadge.Background = detail.Basic.Enabled
+                ? ThemeManager.GetBrush("GARROREX.PositiveBackground")
+                : ThemeManager.GetBrush("GARROREX.LossBackground");
+            StatusText.Text = detail.Basic.Enabled ? "正常" : "禁用";
+            StatusText.Foreground = detail.Basic.Enabled
+                ? ThemeManager.GetBrush("GARROREX.AdminPositiveText")
+                : ThemeManager.GetBrush("GARROREX.LossText");
+
+            AssetsText.Text = pnl.TotalAssets.ToString("F2");
+            ProfitText.Text = pnl.TotalProfit.ToString("F2");
+            ProfitPctText.Text = $"{pnl.ProfitPct:F2}%";
+            ProfitPctText.Foreground = pnl.ProfitPct >= 0
+                ? ThemeManager.GetBrush("GARROREX.AdminPositiveText")
+                : ThemeManager.GetBrush("GARROREX.LossText");
+            // The card background reuses the text brushes rather than a background key, so a zero
+            // profit counts as positive and gets the positive brush.
+            ProfitCard.Background = pnl.TotalProfit >= 0
+                ? ThemeManager.GetBrush("GARROREX.AdminPositiveText")
+                : ThemeManager.GetBrush("GARROREX.LossText");
+            ProfitNoteText.Text = $"收益 / 总资产 · ID {detail.Basic.Id}";
+            PositionsCountText.Text = detail.Positions.Count.ToString();
+            WinRateText.Text = $"{pnl.WinRate:F2}%";
+            WinRateNoteText.Text = $"{pnl.WinCount} 胜 / {pnl.TotalClosed - pnl.WinCount} 负";
+            BasicText.Text = BuildBasicText(detail);
+            ApiText.Text = BuildApiText(detail);
+            ConfigText.Text = BuildConfigText(detail.Config);
+
+            // The item templates bind by property name, so these anonymous types must keep the
+            // Header and Body members.
+            PositionItems.ItemsSource = detail.Positions.Select(pos => new
+            {
+                Header = pos.DisplaySymbol,
+                Body = $"开仓价 {pos.EntryPrice:F8} · 成本 {pos.CostText} · 数量 {pos.AmountText} · 加仓 {pos.AddTimes} 次"
+            }).ToList();
+            SubItems.ItemsSource = subs.List;
+            LogItems.ItemsSource = detail.Logs;
+        }
+        catch (Exception exception)
+        {
+            ErrorText.Text = exception.Message;
+            ErrorPanel.IsVisible = true;
+        }
+    }
+
+    private static string BuildBasicText(AdminUserDetailData detail)
+    {
+        var basic = detail.Basic;
+        return $"用户名：{basic.Username}\n昵称：{basic.NickName}\n角色：{(basic.Role == "admin" ? "管理员" : "普通用户")}\n" +
+            $"授权码：{basic.InviteCode ?? "—"}\n注册时间：{basic.CreatedAt ?? "—"}\n最后登录：{basic.LastLoginAt ?? "—"}";
+    }
+
+    private static string BuildApiText(AdminUserDetailData detail)
+    {
+        var key = detail.ApiKey;
+        var push = detail.Push;
+        return $"API Key：{(key.Configured ? "已配置" : "未配置")}{(key.Locked ? $"（已锁定：{key.LockedReason}）" : "")}\n" +
+            $"管理员 ID：{(push.AdminId == "" ? "—" : push.AdminId)}\n频道：{(push.ChannelId == "" ? "—" : push.ChannelId)}\n" +
+            $"Telegram 推送：{(push.TelegramEnabled ? "开启" : "关闭")}\nBark 推送：{(push.BarkEnabled ? "开启" : "关闭")}";
+    }
+
+    private static string BuildConfigText(AdminUserConfig c) =>
+        $"首跌 {c.FirstDropPct}% · 首买 {c.FirstBuyAmount} USDT\n加仓跌幅 {c.AddDropPct}% · 深跌 {c.DeepDropPct}%\n" +
+        $"反弹 {c.ReboundPct}% / {c.ReboundDurationSec} 秒 · 挂单 {c.PendingMaxDays} 天\n止盈 {c.ProfitTargetPct}% · 固定止盈比例 {c.FixedProfitRatio}\n" +
+        $"回撤底线 {c.TrailingFloorPct}% · 最多持仓 {c.MaxPositions} · 最长持有 {c.MaxHoldingDays} 天";
 
     /// <summary>
     /// Controls are registered in a local name scope so they can be found by name; the scope is
@@ -298,8 +308,8 @@ public partial class AdminUserDetailView : UserControl
         };
 
         PositionItems = Register(nameScope, new ItemsControl { ItemTemplate = CreateItemTemplate(false) }, "PositionItems");
-        SubItems = Register(nameScope, new ItemsControl { ItemTemplate = CreateItemTemplate(true) }, "SubItems");
-        LogItems = Register(nameScope, new ItemsControl { ItemTemplate = CreateItemTemplate(false) }, "LogItems");
+        SubItems = Register(nameScope, new ItemsControl { ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildUserListItem()) }, "SubItems");
+        LogItems = Register(nameScope, new ItemsControl { ItemTemplate = LogItemTemplate }, "LogItems");
 
         var positionsPanel = CreatePanel("GARROREX.PanelBackground",
             CreateListSection("当前持仓", "成本、数量与加仓情况", (MaterialIconKind)1620, PositionItems));
@@ -347,8 +357,8 @@ public partial class AdminUserDetailView : UserControl
     }
 
     /// <summary>
-    /// These styles are local to this view. The log-level, warning and danger classes are declared
-    /// here, but the item template never adds them.
+    /// These styles are local to this view; the log template (LogItemTemplate) adds the log-level,
+    /// warning and danger classes.
     /// </summary>
     private void AddStyles()
     {
@@ -581,8 +591,8 @@ public partial class AdminUserDetailView : UserControl
     }
 
     /// <summary>
-    /// The same template serves all three lists. Only the sub-account list passes true, because
-    /// only its items expose Foreground.
+    /// The positions list's template; bindForeground binds the body's colour to an item's
+    /// Foreground.
     /// </summary>
     private static IDataTemplate CreateItemTemplate(bool bindForeground)
     {
@@ -604,13 +614,13 @@ public partial class AdminUserDetailView : UserControl
     }
 
     /// <summary>
-    /// Goes back only when this view sits inside a UserListView; elsewhere the click does nothing.
+    /// Goes back only when this view sits inside the admin shell; elsewhere the click does nothing.
     /// </summary>
     private void Back_Click(object? sender, RoutedEventArgs e)
     {
-        if (this.FindAncestorOfType<UserListView>() is { } listView)
+        if (this.FindAncestorOfType<AdminShellView>() is { } shell)
         {
-            listView.Show();
+            shell.ShowUsers();
         }
     }
 }

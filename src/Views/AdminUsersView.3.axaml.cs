@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using SelneVo.Suki.Services;
 
@@ -32,7 +33,7 @@ public partial class AdminUsersView : UserControl
             var totalCount = data.Total.IsExact ? data.Total.Value : data.List.Count;
             // At least one page is always shown. For example, 45 accounts gives ceil(2.25) = 3
             // pages, and 0 accounts gives 1 page.
-            _pages = Math.Max(1, (int)Math.Ceiling(totalCount / 20d));
+            _pages = Math.Max(1, (int)Math.Ceiling(totalCount / (double)PageSize));
             UserItems.ItemsSource = data.List;
             EmptyText.IsVisible = data.List.Count == 0;
             TotalText.Text = data.Total.IsExact ? $"共 {totalCount} 个主账号" : $"当前显示 {data.List.Count} 个主账号";
@@ -56,7 +57,7 @@ public partial class AdminUsersView : UserControl
     /// This is an async void handler, so every failure is caught here and shown as a message rather
     /// than escaping to the UI thread.
     /// </summary>
-    private async void CreateRealUser_Click(object? sender, EventArgs eventArgs)
+    private async void CreateRealUser_Click(object? sender, RoutedEventArgs eventArgs)
     {
         try
         {

@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
@@ -162,7 +163,7 @@ public partial class AdminUsersView : UserControl
             enableSwitch.Bind(Control.TagProperty, new ReflectionBinding());
             // Wired to pointer release and key-up rather than to a checked-changed event. A
             // binding update from the item therefore does not fire the commit handler.
-            enableSwitch.PointerReleased += view.EnableSwitch_Commit;
+            enableSwitch.AddHandler(InputElement.PointerReleasedEvent, view.EnableSwitch_Commit, handledEventsToo: true);
             enableSwitch.KeyUp += view.EnableSwitch_KeyUp;
             rowGrid.Children.Add(enableSwitch);
 
@@ -348,6 +349,13 @@ public partial class AdminUsersView : UserControl
             return root;
         }
 
+        /// <summary>The sub-account row: the markup under the view's "SubAccountRow" key.</summary>
+        public static object Build_2(IServiceProvider provider)
+        {
+            var view = (AdminUsersView)((IRootObjectProvider)provider.GetService(typeof(IRootObjectProvider))!).RootObject;
+            return ((IDataTemplate)view.Resources["SubAccountRow"]!).Build(null)!;
+        }
+
         private static TextBlock CreateHeader(string text, int column, bool alignRight)
         {
             var header = new TextBlock { Text = text, FontSize = 12 };
@@ -374,5 +382,13 @@ public partial class AdminUsersView : UserControl
         {
             target.Bind(property, target.GetResourceObservable(key));
         }
+    }
+
+    /// <summary>Gives the row templates the view as their root object, as a XAML load would.</summary>
+    private sealed class RootProvider(AdminUsersView view) : IServiceProvider, IRootObjectProvider
+    {
+        public object RootObject => view;
+        public object IntermediateRootObject => view;
+        public object? GetService(Type serviceType) => serviceType == typeof(IRootObjectProvider) ? this : null;
     }
 }

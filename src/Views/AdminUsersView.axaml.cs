@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
@@ -18,27 +19,8 @@ public partial class AdminUsersView : UserControl
     public AdminUsersView()
     {
         InitializeComponent();
+        UserItems.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_18.Build_1(new RootProvider(this)));
         AttachedToVisualTree += async (_, _) => await LoadAsync();
-    }
-
-    private async Task LoadAsync()
-    {
-        var page = await App.AdminApi.GetUsersAsync(_page, PageSize, KeywordBox.Text?.Trim() ?? "", RoleBox.SelectedIndex, StatusBox.SelectedIndex);
-        // Ceiling division, floored at 1: Total 41 gives (41+19)/20 = 3 pages, and Total 0 still
-        // gives 1 page, so Next_Click never advances past an empty first page.
-        _pages = Math.Max(1, (page.Total + PageSize - 1) / PageSize);
-        ParentCountText.Text = page.Stats.Users.ToString();
-        EnabledCountText.Text = page.Stats.EnabledUsers.ToString();
-        SubCountText.Text = page.Stats.SubAccounts.ToString();
-        ExpiredCountText.Text = page.Stats.ExpiredUsers.ToString();
-        UserFilterText.Text = $"共 {page.Stats.Users} 个母账号，当前显示 {page.List.Count} 个";
-        UserItems.ItemsSource = page.List;
-        EmptyText.IsVisible = page.List.Count == 0;
-        TotalText.Text = $"共 {page.Total} 条记录";
-        // The range shown is one-based: page 3 with 7 rows reads "41-47". The end uses the actual
-        // row count, not PageSize, so a short last page is reported exactly.
-        UserPageSummaryText.Text = page.List.Count == 0 ? "0 条" : $"{(_page - 1) * PageSize + 1}-{(_page - 1) * PageSize + page.List.Count}";
-        PageText.Text = _page.ToString();
     }
 
     private async void Search_Click(object? sender, RoutedEventArgs e)
@@ -155,32 +137,6 @@ public partial class AdminUsersView : UserControl
     }
 
     private void CloseCreate_Click(object? sender, RoutedEventArgs e) => CreateOverlay.IsVisible = false;
-
-    private async void SubmitCreate_Click(object? sender, RoutedEventArgs e)
-    {
-        try
-        {
-            // The typed day count goes through TrialAccessRule before it is sent, rather than
-            // being parsed here.
-            var days = TrialAccessRule.NormalizeDays(CreateDaysBox.Text);
-            await App.AdminApi.CreateUserAsync(new
-            {
-                username = CreateUsernameBox.Text?.Trim() ?? "",
-                password = CreatePasswordBox.Text ?? "",
-                nickname = CreateNicknameBox.Text?.Trim() ?? "",
-                role = CreateRoleBox.SelectedIndex,
-                days,
-                inviteCode = CreateInviteBox.Text?.Trim().ToUpperInvariant() ?? ""
-            });
-            CreateOverlay.IsVisible = false;
-            ShowMessage("母账号创建成功。");
-            await LoadAsync();
-        }
-        catch (Exception exception)
-        {
-            ShowMessage(exception.Message);
-        }
-    }
 
     /// <summary>
     /// Both pointer release and Enter or Space key-up lead here. The state check in

@@ -42,6 +42,7 @@ public static class StandInServer
             store.Authenticate(context.HttpContext, admin: true) is { } refusal ? refusal : await next(context));
         // Each part of the API maps its user endpoints on `user` and its admin endpoints on `admin`.
         UserEndpoints.Map(user, store);
+        AdminUserEndpoints.Map(admin, store);
         return app;
     }
 }

@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace SelneVo.Suki.Views;
-
-public partial class AdminUsersView : UserControl
-{
-}

@@ -1,0 +1,42 @@
+// Stand-in store: what the admin user pages read of each user, and the invite codes.
+namespace StandIn;
+
+public sealed partial class Store
+{
+    public List<InviteCodeRec> InviteCodes { get; set; } = new();
+}
+
+public sealed class InviteCodeRec
+{
+    public string Code { get; set; } = "";
+    /// <summary>The user the code is bound to; null while unused.</summary>
+    public int? UsedBy { get; set; }
+}
+
+public sealed partial class UserRec
+{
+    public string? LastLoginAt { get; set; }
+    /// <summary>Account assets in USDT.</summary>
+    public double Assets { get; set; }
+    /// <summary>Trading parameters by their snake_case names.</summary>
+    public Dictionary<string, double> Config { get; set; } = new();
+    public ApiKeyRec ApiKey { get; set; } = new();
+    public PushRec Push { get; set; } = new();
+    public List<UserPositionRec> Positions { get; set; } = new();
+    /// <summary>Profit of each closed position.</summary>
+    public List<double> ClosedProfits { get; set; } = new();
+    public List<UserLogRec> UserLogs { get; set; } = new();
+
+    public bool IsExpired => ExpireAt != "" && DateTime.Parse(ExpireAt) < DateTime.Now;
+
+    /// <summary>Whole days left of the licence (negative once expired); null when permanent.</summary>
+    public int? DaysLeft => ExpireAt == "" ? null : (int)Math.Floor((DateTime.Parse(ExpireAt) - DateTime.Now).TotalDays);
+}
+
+public sealed record ApiKeyRec(bool Configured = false, bool Locked = false, string? LockedReason = null);
+
+public sealed record PushRec(string AdminId = "", string ChannelId = "", bool TelegramEnabled = false, bool BarkEnabled = false);
+
+public sealed record UserPositionRec(string Symbol, double EntryPrice, double Amount, double Cost, int AddTimes, string? EntryTime);
+
+public sealed record UserLogRec(int Id, string Level, string Action, string Message, string? Symbol, string CreatedAt);
