@@ -93,7 +93,7 @@ public partial class AdminUserDetailView : UserControl
             PositionItems.ItemsSource = detail.Positions.Select(pos => new
             {
                 Header = pos.DisplaySymbol,
-                Body = $"开仓价 {pos.EntryPrice:F8} · 成本 {pos.CostText} · 数量 {pos.AmountText} · 加仓 {pos.AddTimes} 次"
+                Body = $"开仓价 {pos.EntryPrice:0.########} · 成本 {pos.CostText} · 数量 {pos.AmountText} · 加仓 {pos.AddTimes} 次"
             }).ToList();
             SubItems.ItemsSource = subs.List;
             LogItems.ItemsSource = detail.Logs;

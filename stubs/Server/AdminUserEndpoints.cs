@@ -145,7 +145,7 @@ public static class AdminUserEndpoints
                 basic = new
                 {
                     id = u.Id, username = u.Username, nickname = u.Nickname, role = u.Role, enabled = u.Enabled,
-                    invite_code = store.InviteCodes.FirstOrDefault(c => c.UsedBy == u.Id)?.Code,
+                    invite_code = store.InviteCodes.LastOrDefault(c => c.UsedBy == u.Id)?.Code,
                     created_at = u.CreatedAt, last_login_at = u.LastLoginAt,
                 },
                 config = u.Config,
