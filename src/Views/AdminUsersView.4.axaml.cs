@@ -162,9 +162,10 @@ public partial class AdminUsersView : UserControl
             // rule, and the handlers read the item from Tag.
             enableSwitch.Bind(Control.TagProperty, new ReflectionBinding());
             // Wired to pointer release and key-up rather than to a checked-changed event. A
-            // binding update from the item therefore does not fire the commit handler.
+            // binding update from the item therefore does not fire the commit handler. Handled
+            // events count too: the switch marks the release or key-up that toggles it handled.
             enableSwitch.AddHandler(InputElement.PointerReleasedEvent, view.EnableSwitch_Commit, handledEventsToo: true);
-            enableSwitch.KeyUp += view.EnableSwitch_KeyUp;
+            enableSwitch.AddHandler(InputElement.KeyUpEvent, view.EnableSwitch_KeyUp, handledEventsToo: true);
             rowGrid.Children.Add(enableSwitch);
 
             // Actions

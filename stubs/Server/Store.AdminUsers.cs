@@ -29,8 +29,8 @@ public sealed partial class UserRec
 
     public bool IsExpired => ExpireAt != "" && DateTime.Parse(ExpireAt) < DateTime.Now;
 
-    /// <summary>Whole days left of the licence (negative once expired); null when permanent.</summary>
-    public int? DaysLeft => ExpireAt == "" ? null : (int)Math.Floor((DateTime.Parse(ExpireAt) - DateTime.Now).TotalDays);
+    /// <summary>Days left of the licence, a started day counted whole (negative once expired); null when permanent.</summary>
+    public int? DaysLeft => ExpireAt == "" ? null : (DateTime.Parse(ExpireAt) - DateTime.Now).TotalDays is var d && d >= 0 ? (int)Math.Ceiling(d) : (int)Math.Floor(d);
 }
 
 public sealed record ApiKeyRec(bool Configured = false, bool Locked = false, string? LockedReason = null);

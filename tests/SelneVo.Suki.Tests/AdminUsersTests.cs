@@ -115,7 +115,7 @@ public class AdminUsersTests
         Assert.Equal("账号 newbie 创建成功，初始密码：123456", await Submit("newbie", "30", "vip2026a"));
         await Ui.WaitUntil(() => Rows(page).Any(r => r.Username == "newbie"));
         var user = Store.Users.Single(u => u.Username == "newbie");
-        Assert.Equal(29, user.DaysLeft);
+        Assert.Equal(30, user.DaysLeft);
         Assert.Equal(user.Id, Store.InviteCodes.Single(c => c.Code == "VIP2026A").UsedBy);
         Assert.False(Ui.Find<Grid>(page, "CreateOverlay").IsVisible);
     }
