@@ -22,6 +22,9 @@ public sealed class AdminShellView : UserControl
 {
     private static readonly Dictionary<string, Func<Control>> PageFactories = new()
     {
+        ["overview"] = () => new AdminOverviewView(),
+        ["trades"] = () => new AdminTradesView(),
+        ["payments"] = () => new AdminLicensePaymentsView(),
         ["users"] = () => new AdminUsersView(),
     };
 
