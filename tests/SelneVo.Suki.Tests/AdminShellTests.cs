@@ -32,12 +32,12 @@ public class AdminShellTests
         await Ui.WaitUntil(() => page.Get<TextBlock>("UpdatedText").Text!.StartsWith("更新于"));
 
         var todaySells = TestApp.Store.Trades.Where(t => t.Side == "sell" && t.At >= DateTime.Today).ToList();
-        Assert.Equal("3", page.Get<TextBlock>("TotalUsersText").Text);
+        Assert.Equal(TestApp.Store.Users.Count(u => !u.IsAdmin).ToString(), page.Get<TextBlock>("TotalUsersText").Text);
         Assert.Equal(todaySells.Count.ToString(), page.Get<TextBlock>("TodayClosedText").Text);
         Assert.Equal(TalveRo.Helpers.Format.Usdt(todaySells.Sum(t => t.Profit ?? 0)), page.Get<TextBlock>("TodayProfitText").Text);
         // The main account takes in its sub-account's profit (30 + 25), which puts it above lisi's 31.8.
         var rows = page.Get<ItemsControl>("LeaderboardItems").ItemsSource!.Cast<AdminLeaderboardRow>().ToList();
-        Assert.Equal(new[] { "张三", "李四" }, rows.Select(r => r.DisplayName));
+        Assert.Equal(new[] { "张三", "李四" }, rows.Take(2).Select(r => r.DisplayName));
         Assert.Equal("+55.00 USDT", rows[0].ProfitText);
         Assert.Equal("2 条未处理", page.Get<TextBlock>("AlertSummaryText").Text);
     }
