@@ -25,6 +25,7 @@ public sealed class AdminShellView : UserControl
         ["overview"] = () => new AdminOverviewView(),
         ["trades"] = () => new AdminTradesView(),
         ["payments"] = () => new AdminLicensePaymentsView(),
+        ["users"] = () => new AdminUsersView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
@@ -65,8 +66,7 @@ public sealed class AdminShellView : UserControl
     /// <summary>Shows one user's detail in the page host; the users entry stays active.</summary>
     public void ShowUserDetail(int id)
     {
-        // Issue 12 replaces this line with: this.Get<ContentControl>("PageHost").Content = new AdminUserDetailView(id);
-        this.Get<ContentControl>("PageHost").Content = null;
+        this.Get<ContentControl>("PageHost").Content = new AdminUserDetailView(id);
     }
 
     /// <summary>Back from a user's detail to the users page.</summary>

@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
@@ -161,9 +162,10 @@ public partial class AdminUsersView : UserControl
             // rule, and the handlers read the item from Tag.
             enableSwitch.Bind(Control.TagProperty, new ReflectionBinding());
             // Wired to pointer release and key-up rather than to a checked-changed event. A
-            // binding update from the item therefore does not fire the commit handler.
-            enableSwitch.PointerReleased += view.EnableSwitch_Commit;
-            enableSwitch.KeyUp += view.EnableSwitch_KeyUp;
+            // binding update from the item therefore does not fire the commit handler. Handled
+            // events count too: the switch marks the release or key-up that toggles it handled.
+            enableSwitch.AddHandler(InputElement.PointerReleasedEvent, view.EnableSwitch_Commit, handledEventsToo: true);
+            enableSwitch.AddHandler(InputElement.KeyUpEvent, view.EnableSwitch_KeyUp, handledEventsToo: true);
             rowGrid.Children.Add(enableSwitch);
 
             // Actions
@@ -348,6 +350,13 @@ public partial class AdminUsersView : UserControl
             return root;
         }
 
+        /// <summary>The sub-account row: the markup under the view's "SubAccountRow" key.</summary>
+        public static object Build_2(IServiceProvider provider)
+        {
+            var view = (AdminUsersView)((IRootObjectProvider)provider.GetService(typeof(IRootObjectProvider))!).RootObject;
+            return ((IDataTemplate)view.Resources["SubAccountRow"]!).Build(null)!;
+        }
+
         private static TextBlock CreateHeader(string text, int column, bool alignRight)
         {
             var header = new TextBlock { Text = text, FontSize = 12 };
@@ -374,5 +383,13 @@ public partial class AdminUsersView : UserControl
         {
             target.Bind(property, target.GetResourceObservable(key));
         }
+    }
+
+    /// <summary>Gives the row templates the view as their root object, as a XAML load would.</summary>
+    private sealed class RootProvider(AdminUsersView view) : IServiceProvider, IRootObjectProvider
+    {
+        public object RootObject => view;
+        public object IntermediateRootObject => view;
+        public object? GetService(Type serviceType) => serviceType == typeof(IRootObjectProvider) ? this : null;
     }
 }
