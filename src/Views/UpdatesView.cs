@@ -139,7 +139,7 @@ public sealed class UpdatesView : UserControl
         DownloadProgress.IsVisible = state.IsDownloading || state.IsReady;
         DownloadProgress.Value = state.Progress;
         DownloadButton.IsEnabled = newer && !state.IsDownloading && !App.ClientUpdates.IsReadyFor(_latest!);
-        InstallButton.IsVisible = state.IsReady;
+        InstallButton.IsVisible = _latest != null && App.ClientUpdates.IsReadyFor(_latest);
     }
 
     private void Download_Click(object? sender, RoutedEventArgs e)

@@ -177,6 +177,7 @@ public class AdminUsersTests
         Assert.Equal(new[] { "wangwu_a", "wangwu_b" }, wangwu.SubAccounts.Select(s => s.Username));
         Assert.Equal("收起子账号", wangwu.SubAccountsToggleText);
 
+        await Ui.WaitUntil(() => page.GetLogicalDescendants().OfType<Button>().Any(b => b.Tag is AdminSubAccountItem { Id: 22 }));
         Ui.Click(RowButton(page, "详情", 22));
         var detail = Assert.IsType<AdminUserDetailView>(shell.Get<ContentControl>("PageHost").Content);
         await Ui.WaitUntil(() => Ui.Find<TextBlock>(detail, "TitleText").Text!.Contains("王五-子账户A"));

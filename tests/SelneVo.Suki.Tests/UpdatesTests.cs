@@ -99,7 +99,7 @@ public class UpdatesTests
     {
         var page = await OpenWithReleaseAsync("3.0.0", "readme.txt");
         Ui.Click(Ui.Find<Button>(page, "DownloadButton"));
-        await Ui.WaitUntil(() => Ui.Find<Button>(page, "InstallButton").IsVisible);
+        await Ui.WaitUntil(() => App.ClientUpdates.State is { IsReady: true, Release.Version: "3.0.0" } && Ui.Find<Button>(page, "InstallButton").IsVisible);
 
         Ui.Click(Ui.Find<Button>(page, "InstallButton"));
         Assert.Equal("暂存的更新包不完整，请重新下载。", Ui.Find<TextBlock>(page, "UpdateMessageText").Text);
