@@ -3,14 +3,12 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
-using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Material.Icons;
 using Material.Icons.Avalonia;
-using TalveRo.Services;
 
 namespace SelneVo.Suki.Views;
 
@@ -33,10 +31,7 @@ public sealed class AdminShellView : UserControl
     public AdminShellView()
     {
         BuildLayout();
-        var session = App.Api.Session;
-        var name = string.IsNullOrWhiteSpace(session.DisplayName) ? session.UserName : session.DisplayName;
-        this.Get<TextBlock>("SidebarUserNameText").Text = name;
-        this.Get<TextBlock>("AvatarText").Text = name.Length > 0 ? name[..1].ToUpperInvariant() : "?";
+        ShellPages.FillUserCard(this);
         NavigateTo("overview");
     }
 
@@ -45,22 +40,8 @@ public sealed class AdminShellView : UserControl
     /// <summary>Shows the page of a nav tag ("overview", "users", "trades", "payments").</summary>
     public void NavigateTo(string tag)
     {
-        foreach (var button in this.GetLogicalDescendants().OfType<Button>().Where(b => b.Classes.Contains("nav-button")))
-        {
-            var active = Equals(button.Tag, tag);
-            button.Classes.Set("active", active);
-            if (active && button.Content is Grid grid && grid.Children.OfType<TextBlock>().FirstOrDefault() is { } label)
-            {
-                this.Get<TextBlock>("PageTitleText").Text = label.Text;
-            }
-        }
         CurrentTag = tag;
-        if (!_pages.TryGetValue(tag, out var page) && PageFactories.TryGetValue(tag, out var factory))
-        {
-            page = factory();
-            _pages[tag] = page;
-        }
-        this.Get<ContentControl>("PageHost").Content = page;
+        ShellPages.Show(this, _pages, PageFactories, tag);
     }
 
     /// <summary>Shows one user's detail in the page host; the users entry stays active.</summary>
@@ -80,17 +61,7 @@ public sealed class AdminShellView : UserControl
         }
     }
 
-    private async void Logout_Click(object? sender, RoutedEventArgs e)
-    {
-        try
-        {
-            await App.Api.LogoutAsync();
-        }
-        catch (ApiException)
-        {
-        }
-        (TopLevel.GetTopLevel(this) as MainWindow)?.ShowLogin();
-    }
+    private async void Logout_Click(object? sender, RoutedEventArgs e) => await ShellPages.LogoutAsync(this);
 
     private static T Res<T>(T target, AvaloniaProperty property, string key) where T : AvaloniaObject
     {

@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
-using TalveRo.Services;
 
 namespace SelneVo.Suki.Views;
 
@@ -32,10 +30,7 @@ public partial class ShellView
     {
         BuildLayout();
         WatchUpdates();
-        var session = App.Api.Session;
-        var name = string.IsNullOrWhiteSpace(session.DisplayName) ? session.UserName : session.DisplayName;
-        this.Get<TextBlock>("SidebarUserNameText").Text = name;
-        this.Get<TextBlock>("AvatarText").Text = name.Length > 0 ? name[..1].ToUpperInvariant() : "?";
+        ShellPages.FillUserCard(this);
         NavigateTo("dashboard");
         StartTopBar();
     }
@@ -45,22 +40,8 @@ public partial class ShellView
     /// <summary>Shows the page of a nav tag, marks its button active and sets the title from its label.</summary>
     public void NavigateTo(string tag)
     {
-        foreach (var button in this.GetLogicalDescendants().OfType<Button>().Where(b => b.Classes.Contains("nav-button")))
-        {
-            var active = Equals(button.Tag, tag);
-            button.Classes.Set("active", active);
-            if (active && button.Content is Grid grid && grid.Children.OfType<TextBlock>().FirstOrDefault() is { } label)
-            {
-                this.Get<TextBlock>("PageTitleText").Text = label.Text;
-            }
-        }
         CurrentTag = tag;
-        if (!_pages.TryGetValue(tag, out var page) && PageFactories.TryGetValue(tag, out var factory))
-        {
-            page = factory();
-            _pages[tag] = page;
-        }
-        this.Get<ContentControl>("PageHost").Content = page;
+        ShellPages.Show(this, _pages, PageFactories, tag);
     }
 
     /// <summary>Drops every kept page and shows the current one anew, so it loads again.</summary>
@@ -79,15 +60,5 @@ public partial class ShellView
         }
     }
 
-    private async void Logout_Click(object? sender, RoutedEventArgs e)
-    {
-        try
-        {
-            await App.Api.LogoutAsync();
-        }
-        catch (ApiException)
-        {
-        }
-        (TopLevel.GetTopLevel(this) as MainWindow)?.ShowLogin();
-    }
+    private async void Logout_Click(object? sender, RoutedEventArgs e) => await ShellPages.LogoutAsync(this);
 }
