@@ -16,6 +16,7 @@ public partial class ShellView
         ["updates"] = () => new UpdatesView(),
         ["history"] = () => new HistoryView(),
         ["analytics"] = () => new AnalyticsView(),
+        ["calendar"] = () => new CalendarView(),
         ["fundflow"] = () => new FundFlowView(),
         ["candidates"] = () => new CandidatesView(),
         ["logs"] = () => new LogsView(),

@@ -48,6 +48,7 @@ public static class StandInServer
         LicenseEndpoints.Map(user, store);
         AlertEndpoints.Map(user, store);
         SettingsEndpoints.Map(user, store);
+        MarketEndpoints.Map(user, store);
         AdminOverviewEndpoints.Map(admin, store);
         AdminTradeEndpoints.Map(admin, store);
         AdminPaymentEndpoints.Map(admin, store);

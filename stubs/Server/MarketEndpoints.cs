@@ -1,0 +1,51 @@
+using System.Text.Json.Serialization;
+
+namespace StandIn;
+
+/// <summary>The account's trading calendar.</summary>
+public static class MarketEndpoints
+{
+    public static void Map(RouteGroupBuilder user, Store store)
+    {
+        user.MapGet("/trade-calendar", (HttpContext context, int? year, int? month) =>
+        {
+            var account = Store.Account(context);
+            var first = new DateTime(year ?? DateTime.Now.Year, month ?? DateTime.Now.Month, 1);
+            var sub = account.ParentId != null ? account.Nickname : "";
+            // Buys come from the account's trades, sells and their profit from its closed positions.
+            var closes = store.Closes.Where(c => c.UserId == account.Id).ToList();
+            var entries = store.Trades.Where(t => t.UserId == account.Id && t.Side == "buy")
+                .Select(t => new Entry(t.At, "buy", sub, t.Symbol, t.Amount, t.Price, 0, 0, t.Reason))
+                .Concat(closes.Select(c => new Entry(DateTime.Parse(c.ClosedTime), "sell", sub, c.Symbol, c.ClosedAmount ?? 0, c.ClosedPrice ?? 0, c.Profit, c.ProfitPct, c.Reason)))
+                .Where(e => e.At.Year == first.Year && e.At.Month == first.Month).OrderBy(e => e.At).ToList();
+            return Api.Ok(context, new
+            {
+                first.Year,
+                first.Month,
+                FirstWeekday = ((int)first.DayOfWeek + 6) % 7,
+                DaysInMonth = DateTime.DaysInMonth(first.Year, first.Month),
+                Days = entries.GroupBy(e => e.At.Day.ToString()).ToDictionary(g => g.Key, g => new
+                {
+                    Buy = g.Count(e => e.Type == "buy"),
+                    Sell = g.Count(e => e.Type == "sell"),
+                    Profit = Math.Round(g.Sum(e => e.Profit), 2),
+                    Trades = g.ToList(),
+                }),
+                Summary = new
+                {
+                    TotalBuy = entries.Count(e => e.Type == "buy"),
+                    TotalSell = entries.Count(e => e.Type == "sell"),
+                    TotalProfit = Math.Round(entries.Sum(e => e.Profit), 2),
+                    AllTimeProfit = Math.Round(closes.Sum(c => c.Profit), 2),
+                },
+            });
+        });
+    }
+
+    /// <summary>One buy or sell of a calendar day (the client's CalendarTrade).</summary>
+    private sealed record Entry([property: JsonIgnore] DateTime At, string Type, string SubUsername, string Symbol,
+        double Amount, double Price, double Profit, double ProfitPct, string Reason)
+    {
+        public string Time => At.ToString("HH:mm:ss");
+    }
+}
