@@ -19,6 +19,7 @@ public partial class ShellView
         ["calendar"] = () => new CalendarView(),
         ["fundflow"] = () => new FundFlowView(),
         ["candidates"] = () => new CandidatesView(),
+        ["scanner"] = () => new ScannerView(),
         ["logs"] = () => new LogsView(),
         ["guide"] = () => new GuideView(),
         ["alerts"] = () => new AlertsView(),

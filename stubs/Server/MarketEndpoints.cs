@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace StandIn;
 
-/// <summary>The account's trading calendar.</summary>
+/// <summary>The account's trading calendar; the scanner's signals and their candles.</summary>
 public static class MarketEndpoints
 {
     public static void Map(RouteGroupBuilder user, Store store)
@@ -38,6 +38,32 @@ public static class MarketEndpoints
                     TotalProfit = Math.Round(entries.Sum(e => e.Profit), 2),
                     AllTimeProfit = Math.Round(closes.Sum(c => c.Profit), 2),
                 },
+            });
+        });
+        user.MapGet("/scanner", (HttpContext context) =>
+        {
+            var scanner = store.Scanner;
+            var signals = store.Klines.Select(k =>
+            {
+                var change = Math.Round((k.Candles[^1][3] / k.Candles[0][0] - 1) * 100, 2);
+                return new { k.Symbol, Price = k.Candles[^1][3], ChangePct = change, QuoteVolume = Math.Round(k.Candles.Sum(c => c[3] * c[4]), 2), Hit = change <= -scanner.FirstDropPct };
+            }).OrderBy(s => s.ChangePct).ToList();
+            return Api.Ok(context, new { scanner.Version, scanner.UpdatedAt, signals.Count, scanner.FirstDropPct, Signals = signals });
+        });
+        user.MapGet("/klines", (HttpContext context, string? symbol) =>
+        {
+            if (store.Klines.FirstOrDefault(k => k.Symbol == symbol) is not { } kline)
+                return Api.Fail("没有该币种的K线");
+            var now = DateTimeOffset.Now;
+            var hour = new DateTimeOffset(now.Year, now.Month, now.Day, now.Hour, 0, 0, now.Offset);
+            return Api.Ok(context, new
+            {
+                Cached = false, kline.Symbol, Interval = "1h", store.Scanner.UpdatedAt,
+                Candles = kline.Candles.Select((c, i) => new
+                {
+                    Time = hour.AddHours(i - kline.Candles.Count + 1).ToUnixTimeMilliseconds(),
+                    Open = c[0], High = c[1], Low = c[2], Close = c[3], Volume = c[4],
+                }),
             });
         });
     }
