@@ -24,6 +24,8 @@ public partial class ShellView
         ["guide"] = () => new GuideView(),
         ["alerts"] = () => new AlertsView(),
         ["settings"] = () => new SettingsView(),
+        ["dashboard"] = () => new DashboardView(),
+        ["positions"] = () => new PositionsView(),
     };
 
     private readonly Dictionary<string, Control> _pages = new();
