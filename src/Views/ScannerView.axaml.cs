@@ -25,6 +25,8 @@ public partial class ScannerView : UserControl
         {
             var chosen = (SignalList.SelectedItem as RealtimeSignal)?.Symbol;
             var data = await App.Api.GetScannerAsync();
+            var held = (await App.Api.GetHoldingsAsync()).Select(h => h.Symbol).ToHashSet();
+            data.Signals.ForEach(s => s.IsHeld = held.Contains(s.Symbol));
             SignalList.ItemsSource = data.Signals;
             SignalList.SelectedItem = data.Signals.FirstOrDefault(s => s.Symbol == chosen);
             SummaryText.Text = $"{data.Count} 个币种 · {data.Signals.Count(s => s.Hit)} 个达到首跌阈值 {data.FirstDropPct:0.##}% · 更新于 {Format.Date(data.UpdatedAt)}";

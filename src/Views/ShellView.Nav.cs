@@ -20,6 +20,7 @@ public partial class ShellView
         ["fundflow"] = () => new FundFlowView(),
         ["candidates"] = () => new CandidatesView(),
         ["scanner"] = () => new ScannerView(),
+        ["accounts"] = () => new AccountsView(),
         ["logs"] = () => new LogsView(),
         ["guide"] = () => new GuideView(),
         ["alerts"] = () => new AlertsView(),

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace StandIn;
 
-/// <summary>The account's trading calendar; the scanner's signals and their candles.</summary>
+/// <summary>The account's trading calendar; the scanner's signals and their candles; the caller's accounts side by side.</summary>
 public static class MarketEndpoints
 {
     public static void Map(RouteGroupBuilder user, Store store)
@@ -63,6 +63,24 @@ public static class MarketEndpoints
                 {
                     Time = hour.AddHours(i - kline.Candles.Count + 1).ToUnixTimeMilliseconds(),
                     Open = c[0], High = c[1], Low = c[2], Close = c[3], Volume = c[4],
+                }),
+            });
+        });
+        user.MapGet("/accounts/overview", (HttpContext context) =>
+        {
+            var (caller, account) = (Store.Caller(context), Store.Account(context));
+            return Api.Ok(context, new
+            {
+                List = store.Users.Where(u => u.Id == caller.Id || u.ParentId == caller.Id).Select(u =>
+                {
+                    var figures = TradingEndpoints.Figures(store, new HashSet<int> { u.Id });
+                    return new
+                    {
+                        UserId = u.Id, u.Username, IsCurrent = u.Id == account.Id, figures.TotalValue, figures.SpotUsdt,
+                        SpotAssetMarket = figures.AssetMarket, figures.HoldingCost, figures.HoldingPnl,
+                        ClosedProfit = Math.Round(store.Closes.Where(c => c.UserId == u.Id).Sum(c => c.Profit), 2),
+                        PositionCount = store.Holdings.Count(h => h.UserId == u.Id), store.AccountState(u.Id).MaxPositions,
+                    };
                 }),
             });
         });

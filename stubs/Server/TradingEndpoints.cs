@@ -96,7 +96,7 @@ public static class TradingEndpoints
         });
     }
 
-    private sealed record AccountFigures(double SpotUsdt, double AssetMarket, double FuturesTotal, double FuturesPnl, double HoldingValue, double HoldingCost)
+    internal sealed record AccountFigures(double SpotUsdt, double AssetMarket, double FuturesTotal, double FuturesPnl, double HoldingValue, double HoldingCost)
     {
         public double SpotBalance => SpotUsdt + AssetMarket;
         public double TotalValue => SpotBalance + FuturesTotal;
@@ -105,7 +105,7 @@ public static class TradingEndpoints
     }
 
     /// <summary>Balances of some accounts: the exchange balance of their coins at the current price, the strategy's holdings.</summary>
-    private static AccountFigures Figures(Store store, HashSet<int> ids)
+    internal static AccountFigures Figures(Store store, HashSet<int> ids)
     {
         var states = ids.Select(store.AccountState).ToList();
         var holdings = store.Holdings.Where(h => ids.Contains(h.UserId)).ToList();
