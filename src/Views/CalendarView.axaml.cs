@@ -58,7 +58,7 @@ public partial class CalendarView : UserControl
                 cell.Children.Add(new TextBlock { Text = $"买 {entry.Buy} · 卖 {entry.Sell}", FontSize = 12 });
                 if (entry.Sell > 0)
                 {
-                    cell.Children.Add(new TextBlock { Text = Signed(entry.Profit), FontSize = 12, Classes = { entry.Profit >= 0 ? "value-profit" : "value-loss" } });
+                    cell.Children.Add(new TextBlock { Text = (entry.Profit >= 0 ? "+" : "") + Format.Number(entry.Profit, 2), FontSize = 12, Classes = { entry.Profit >= 0 ? "value-profit" : "value-loss" } });
                 }
             }
             var button = new Button
