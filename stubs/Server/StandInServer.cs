@@ -49,6 +49,7 @@ public static class StandInServer
         AlertEndpoints.Map(user, store);
         SettingsEndpoints.Map(user, store);
         MarketEndpoints.Map(user, store);
+        AdminUserEndpoints.Map(admin, store);
         AdminOverviewEndpoints.Map(admin, store);
         AdminTradeEndpoints.Map(admin, store);
         AdminPaymentEndpoints.Map(admin, store);
