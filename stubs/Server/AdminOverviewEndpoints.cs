@@ -11,15 +11,16 @@ public static class AdminOverviewEndpoints
         {
             var today = DateTime.Today;
             var traders = store.Users.Where(u => !u.IsAdmin).ToList();
-            var sells = store.Trades.Where(t => t.Side == "sell").ToList();
-            var todaySells = sells.Where(t => t.At >= today).ToList();
-            // A main account's profit takes in all its sub-accounts'.
+            // Closed positions and holdings as the traders see them; Trades is the admin trade list.
+            var closes = store.Closes.Where(c => traders.Any(u => u.Id == c.UserId)).ToList();
+            var todayCloses = closes.Where(c => DateTime.Parse(c.ClosedTime) >= today).ToList();
+            // A main account's profit takes in all its sub-accounts', as its dashboard does.
             var top = traders.Where(u => u.ParentId == null).Select(u => new
             {
                 user_id = u.Id,
                 username = u.Username,
                 nickname = u.Nickname,
-                profit = Math.Round(sells.Where(t => t.UserId == u.Id || store.FindUser(t.UserId)?.ParentId == u.Id).Sum(t => t.Profit ?? 0), 2),
+                profit = Math.Round(closes.Where(c => store.Scope(u).Any(s => s.Id == c.UserId)).Sum(c => c.Profit), 2),
                 sub_count = store.Users.Count(s => s.ParentId == u.Id),
             }).OrderByDescending(u => u.profit).Take(5);
             return Api.Ok(context, new
@@ -27,13 +28,15 @@ public static class AdminOverviewEndpoints
                 total_users = traders.Count,
                 today_new = traders.Count(u => u.CreatedAt != "" && DateTime.Parse(u.CreatedAt) >= today),
                 active_today = store.Trades.Where(t => t.At >= today).Select(t => t.UserId).Distinct().Count(),
-                // A position is open while its last trade is a buy.
-                total_positions = store.Trades.GroupBy(t => (t.UserId, t.Symbol)).Count(g => g.MaxBy(t => t.At)!.Side == "buy"),
-                today_closed_count = todaySells.Count,
-                today_profit = Math.Round(todaySells.Sum(t => t.Profit ?? 0), 2),
-                total_profit = Math.Round(sells.Sum(t => t.Profit ?? 0), 2),
-                total_profit_count = sells.Count,
-                total_profit_users = sells.Select(t => t.UserId).Distinct().Count(),
+                total_positions = store.Holdings.Count(h => traders.Any(u => u.Id == h.UserId)),
+                today_closed_count = todayCloses.Count,
+                today_profit = Math.Round(todayCloses.Sum(c => c.Profit), 2),
+                total_assets = Math.Round(store.Figures(traders.Select(u => u.Id).ToHashSet()).TotalValue, 2),
+                total_codes = store.InviteCodes.Count,
+                used_codes = store.InviteCodes.Count(c => c.UsedBy != null),
+                total_profit = Math.Round(closes.Sum(c => c.Profit), 2),
+                total_profit_count = closes.Count,
+                total_profit_users = closes.Select(c => c.UserId).Distinct().Count(),
                 user_trend = Enumerable.Range(0, 7).Select(i => today.AddDays(i - 6)).Select(d => new
                 {
                     date = d.ToString("yyyy-MM-dd"),
@@ -42,7 +45,7 @@ public static class AdminOverviewEndpoints
                 pnl_trend = Enumerable.Range(0, 7).Select(i => today.AddDays(i - 6)).Select(d => new
                 {
                     date = d.ToString("yyyy-MM-dd"),
-                    profit = Math.Round(sells.Where(t => t.At.Date == d).Sum(t => t.Profit ?? 0), 2),
+                    profit = Math.Round(closes.Where(c => DateTime.Parse(c.ClosedTime).Date == d).Sum(c => c.Profit), 2),
                 }),
                 top_users = top,
             });

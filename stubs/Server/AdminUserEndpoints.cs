@@ -10,6 +10,10 @@ public static class AdminUserEndpoints
 
     public static void Map(RouteGroupBuilder admin, Store store)
     {
+        // A user's figures are those its own login's dashboard shows: it and its sub-accounts.
+        HashSet<int> Ids(UserRec u) => store.Scope(u).Select(x => x.Id).ToHashSet();
+        List<CloseRec> Closes(UserRec u) => store.Closes.Where(c => Ids(u).Contains(c.UserId)).ToList();
+        int PositionCount(UserRec u) => store.Holdings.Count(h => Ids(u).Contains(h.UserId));
         admin.MapGet("/users", (HttpContext context, int? page, int? size, string? keyword, string? role, string? enabled, string? filter_mode, string? include_count) =>
         {
             var found = store.Users.Where(u => (filter_mode != "parent_only" || u.ParentId == null)
@@ -26,8 +30,8 @@ public static class AdminUserEndpoints
                 {
                     id = u.Id, username = u.Username, nickname = u.Nickname, role = u.Role, enabled = u.Enabled,
                     parent_user_id = u.ParentId, parent_username = store.FindUser(u.ParentId ?? 0)?.Username,
-                    sub_count = store.Users.Count(c => c.ParentId == u.Id), position_count = u.Positions.Count,
-                    total_profit = u.ClosedProfits.Sum(), total_value = u.Assets,
+                    sub_count = store.Users.Count(c => c.ParentId == u.Id), position_count = PositionCount(u),
+                    total_profit = Closes(u).Sum(c => c.Profit), total_value = store.Figures(Ids(u)).TotalValue,
                     expire_at = u.ExpireAt == "" ? null : u.ExpireAt, days_left = u.DaysLeft,
                     created_at = u.CreatedAt, last_login_at = u.LastLoginAt,
                 }),
@@ -128,8 +132,8 @@ public static class AdminUserEndpoints
                 parent_username = parent.Username,
                 list = store.Users.Where(u => u.ParentId == id).Select(u => new
                 {
-                    id = u.Id, enabled = u.Enabled, position_count = u.Positions.Count, closed_profit = u.ClosedProfits.Sum(),
-                    total_value = u.Assets, username = u.Username, nickname = u.Nickname, created_at = u.CreatedAt, last_login_at = u.LastLoginAt,
+                    id = u.Id, enabled = u.Enabled, position_count = PositionCount(u), closed_profit = Closes(u).Sum(c => c.Profit),
+                    total_value = store.Figures(Ids(u)).TotalValue, username = u.Username, nickname = u.Nickname, created_at = u.CreatedAt, last_login_at = u.LastLoginAt,
                 }),
             });
         });
@@ -139,7 +143,9 @@ public static class AdminUserEndpoints
             {
                 return Api.Fail("用户不存在", 404);
             }
-            var wins = u.ClosedProfits.Count(p => p > 0);
+            var ids = Ids(u);
+            var closes = Closes(u);
+            var wins = closes.Count(c => c.Profit > 0);
             return Api.Ok(context, new
             {
                 basic = new
@@ -153,11 +159,12 @@ public static class AdminUserEndpoints
                 push = u.Push,
                 pnl = new
                 {
-                    total_profit = u.ClosedProfits.Sum(), total_closed = u.ClosedProfits.Count, win_count = wins,
-                    win_rate = u.ClosedProfits.Count == 0 ? 0 : wins * 100.0 / u.ClosedProfits.Count, total_assets = u.Assets,
+                    total_profit = closes.Sum(c => c.Profit), total_closed = closes.Count, win_count = wins,
+                    win_rate = closes.Count == 0 ? 0 : wins * 100.0 / closes.Count, total_assets = store.Figures(ids).TotalValue,
                 },
-                positions = u.Positions,
-                logs = u.UserLogs.OrderByDescending(l => l.CreatedAt),
+                positions = store.Holdings.Where(h => ids.Contains(h.UserId)).Select(h => new { h.Symbol, h.EntryPrice, h.Amount, h.Cost, h.AddTimes, h.EntryTime }),
+                logs = store.Logs.Where(l => ids.Contains(l.UserId)).OrderByDescending(l => DateTime.Parse(l.CreatedAt))
+                    .Select(l => new { l.Id, l.Level, l.Action, l.Message, l.Symbol, l.CreatedAt }),
             });
         });
     }

@@ -16,16 +16,10 @@ public sealed class InviteCodeRec
 public sealed partial class UserRec
 {
     public string? LastLoginAt { get; set; }
-    /// <summary>Account assets in USDT.</summary>
-    public double Assets { get; set; }
     /// <summary>Trading parameters by their snake_case names.</summary>
     public Dictionary<string, double> Config { get; set; } = new();
     public ApiKeyRec ApiKey { get; set; } = new();
     public PushRec Push { get; set; } = new();
-    public List<UserPositionRec> Positions { get; set; } = new();
-    /// <summary>Profit of each closed position.</summary>
-    public List<double> ClosedProfits { get; set; } = new();
-    public List<UserLogRec> UserLogs { get; set; } = new();
 
     public bool IsExpired => ExpireAt != "" && DateTime.Parse(ExpireAt) < DateTime.Now;
 
@@ -36,7 +30,3 @@ public sealed partial class UserRec
 public sealed record ApiKeyRec(bool Configured = false, bool Locked = false, string? LockedReason = null);
 
 public sealed record PushRec(string AdminId = "", string ChannelId = "", bool TelegramEnabled = false, bool BarkEnabled = false);
-
-public sealed record UserPositionRec(string Symbol, double EntryPrice, double Amount, double Cost, int AddTimes, string? EntryTime);
-
-public sealed record UserLogRec(int Id, string Level, string Action, string Message, string? Symbol, string CreatedAt);

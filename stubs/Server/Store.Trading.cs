@@ -21,10 +21,30 @@ public sealed partial class Store
     public List<UserRec> Scope(HttpContext context)
     {
         var account = Account(context);
-        return account == Caller(context) ? Users.Where(u => u.Id == account.Id || u.ParentId == account.Id).ToList() : new() { account };
+        return account == Caller(context) ? Scope(account) : new() { account };
+    }
+
+    /// <summary>The accounts that a user's own login covers: it and its sub-accounts (what the admin pages show of it).</summary>
+    public List<UserRec> Scope(UserRec account) => Users.Where(u => u.Id == account.Id || u.ParentId == account.Id).ToList();
+
+    /// <summary>Balances of some accounts: the exchange balance of their coins at the current price, the strategy's holdings.</summary>
+    public AccountFigures Figures(HashSet<int> ids)
+    {
+        var states = ids.Select(AccountState).ToList();
+        var holdings = Holdings.Where(h => ids.Contains(h.UserId)).ToList();
+        return new AccountFigures(states.Sum(s => s.SpotUsdt), holdings.Sum(h => h.ActualAmount * h.CurrentPrice), states.Sum(s => s.FuturesTotal),
+            states.Sum(s => s.FuturesPnl), holdings.Sum(h => h.Amount * h.CurrentPrice), holdings.Sum(h => h.Cost));
     }
 
     public static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+}
+
+public sealed record AccountFigures(double SpotUsdt, double AssetMarket, double FuturesTotal, double FuturesPnl, double HoldingValue, double HoldingCost)
+{
+    public double SpotBalance => SpotUsdt + AssetMarket;
+    public double TotalValue => SpotBalance + FuturesTotal;
+    public double HoldingPnl => HoldingValue - HoldingCost;
+    public double TotalHoldingPnl => HoldingPnl + FuturesPnl;
 }
 
 /// <summary>An open spot position: Amount is what the strategy holds, ActualAmount the exchange balance.</summary>

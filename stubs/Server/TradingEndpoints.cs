@@ -11,8 +11,8 @@ public static class TradingEndpoints
             var account = Store.Account(context);
             var scope = store.Scope(context);
             var ids = scope.Select(u => u.Id).ToHashSet();
-            var all = Figures(store, ids);
-            var own = Figures(store, new HashSet<int> { account.Id });
+            var all = store.Figures(ids);
+            var own = store.Figures(new HashSet<int> { account.Id });
             var closes = store.Closes.Where(c => ids.Contains(c.UserId)).ToList();
             var wins = closes.Count(c => c.Profit > 0);
             var holdings = store.Holdings.Where(h => ids.Contains(h.UserId)).ToList();
@@ -94,23 +94,6 @@ public static class TradingEndpoints
             });
             return Api.Ok(context, Close(store, Store.Caller(context), close));
         });
-    }
-
-    private sealed record AccountFigures(double SpotUsdt, double AssetMarket, double FuturesTotal, double FuturesPnl, double HoldingValue, double HoldingCost)
-    {
-        public double SpotBalance => SpotUsdt + AssetMarket;
-        public double TotalValue => SpotBalance + FuturesTotal;
-        public double HoldingPnl => HoldingValue - HoldingCost;
-        public double TotalHoldingPnl => HoldingPnl + FuturesPnl;
-    }
-
-    /// <summary>Balances of some accounts: the exchange balance of their coins at the current price, the strategy's holdings.</summary>
-    private static AccountFigures Figures(Store store, HashSet<int> ids)
-    {
-        var states = ids.Select(store.AccountState).ToList();
-        var holdings = store.Holdings.Where(h => ids.Contains(h.UserId)).ToList();
-        return new AccountFigures(states.Sum(s => s.SpotUsdt), holdings.Sum(h => h.ActualAmount * h.CurrentPrice), states.Sum(s => s.FuturesTotal),
-            states.Sum(s => s.FuturesPnl), holdings.Sum(h => h.Amount * h.CurrentPrice), holdings.Sum(h => h.Cost));
     }
 
     /// <summary>A holding as the client reads it, valued at its current price.</summary>

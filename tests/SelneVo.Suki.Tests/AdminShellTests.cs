@@ -31,14 +31,15 @@ public class AdminShellTests
         var page = (AdminOverviewView)((AdminShellView)window.Content!).Get<ContentControl>("PageHost").Content!;
         await Ui.WaitUntil(() => page.Get<TextBlock>("UpdatedText").Text!.StartsWith("更新于"));
 
-        var todaySells = TestApp.Store.Trades.Where(t => t.Side == "sell" && t.At >= DateTime.Today).ToList();
+        var todayCloses = TestApp.Store.Closes.Where(c => DateTime.Parse(c.ClosedTime) >= DateTime.Today).ToList();
         Assert.Equal(TestApp.Store.Users.Count(u => !u.IsAdmin).ToString(), page.Get<TextBlock>("TotalUsersText").Text);
-        Assert.Equal(todaySells.Count.ToString(), page.Get<TextBlock>("TodayClosedText").Text);
-        Assert.Equal(TalveRo.Helpers.Format.Usdt(todaySells.Sum(t => t.Profit ?? 0)), page.Get<TextBlock>("TodayProfitText").Text);
-        // The main account takes in its sub-account's profit (30 + 25), which puts it above lisi's 31.8.
+        Assert.Equal(todayCloses.Count.ToString(), page.Get<TextBlock>("TodayClosedText").Text);
+        Assert.Equal(TalveRo.Helpers.Format.Usdt(todayCloses.Sum(c => c.Profit)), page.Get<TextBlock>("TodayProfitText").Text);
+        Assert.Equal(("47,518.70 USDT", "1/3"), (page.Get<TextBlock>("AllAssetsText").Text, page.Get<TextBlock>("CodesText").Text));
+        // The main account takes in its sub-account's closes (184.73 + 106.03), which puts it above wangwu's 160.25.
         var rows = page.Get<ItemsControl>("LeaderboardItems").ItemsSource!.Cast<AdminLeaderboardRow>().ToList();
-        Assert.Equal(new[] { "张三", "李四" }, rows.Take(2).Select(r => r.DisplayName));
-        Assert.Equal("+55.00 USDT", rows[0].ProfitText);
+        Assert.Equal(new[] { "张三", "王五" }, rows.Take(2).Select(r => r.DisplayName));
+        Assert.Equal("+290.76 USDT", rows[0].ProfitText);
         Assert.Equal("2 条未处理", page.Get<TextBlock>("AlertSummaryText").Text);
     }
 

@@ -67,7 +67,8 @@ public class AdminUsersTests
         Assert.Equal(parents.Count(u => u.IsExpired).ToString(), Ui.Find<TextBlock>(page, "ExpiredCountText").Text);
         Assert.Equal($"共 {parents.Count} 个主账号", Ui.Find<TextBlock>(page, "TotalText").Text);
         var wangwu = Rows(page).Single(r => r.Id == 21);
-        Assert.Equal((2, 145.25, "2 个子账户"), (wangwu.PositionCount, wangwu.TotalProfit, wangwu.SubCountText));
+        // A main account's figures take in its sub-accounts', as its dashboard does: 2 + 1 holdings, 145.25 + 15 closed.
+        Assert.Equal((3, 160.25, 15500.5, "2 个子账户"), (wangwu.PositionCount, wangwu.TotalProfit, wangwu.TotalValue, wangwu.SubCountText));
         Assert.Equal("已过期", Rows(page).Single(r => r.Username == "lisi").ExpireText);
     }
 
@@ -186,19 +187,18 @@ public class AdminUsersTests
     public async Task User_detail_fills_from_the_store_and_back_returns_to_the_list()
     {
         var (_, shell, page) = await OpenUsersAsync();
-        var user = Store.FindUser(21)!;
 
         Ui.Click(RowButton(page, "详情", 21));
         var detail = Assert.IsType<AdminUserDetailView>(shell.Get<ContentControl>("PageHost").Content);
         await Ui.WaitUntil(() => Ui.Find<TextBlock>(detail, "TitleText").Text == "用户详情 ID: 21 · 王五");
 
         string Text(string name) => Ui.Find<TextBlock>(detail, name).Text ?? "";
-        Assert.Equal(("正常", user.Assets.ToString("F2"), user.ClosedProfits.Sum().ToString("F2")), (Text("StatusText"), Text("AssetsText"), Text("ProfitText")));
-        Assert.Equal((user.Positions.Count.ToString(), "66.67%", "2 胜 / 1 负"), (Text("PositionsCountText"), Text("WinRateText"), Text("WinRateNoteText")));
+        Assert.Equal(("正常", "15500.50", "160.25"), (Text("StatusText"), Text("AssetsText"), Text("ProfitText")));
+        Assert.Equal(("3", "60.00%", "3 胜 / 2 负"), (Text("PositionsCountText"), Text("WinRateText"), Text("WinRateNoteText")));
         Assert.Contains("授权码：VIP2026B", Text("BasicText"));
         Assert.Contains("API Key：已配置", Text("ApiText"));
         Assert.Contains("最多持仓 8", Text("ConfigText"));
-        Assert.Equal(user.Positions.Count, Ui.Find<ItemsControl>(detail, "PositionItems").ItemCount);
+        Assert.Equal(3, Ui.Find<ItemsControl>(detail, "PositionItems").ItemCount);
         Assert.Equal(new[] { 22, 23 }, Ui.Find<ItemsControl>(detail, "SubItems").Items.Cast<AdminSubAccountItem>().Select(s => s.Id));
         Assert.Equal("error", Ui.Find<ItemsControl>(detail, "LogItems").Items.Cast<AdminUserLog>().First().Level);
 
