@@ -73,7 +73,7 @@ public static class MarketEndpoints
             {
                 List = store.Users.Where(u => u.Id == caller.Id || u.ParentId == caller.Id).Select(u =>
                 {
-                    var figures = TradingEndpoints.Figures(store, new HashSet<int> { u.Id });
+                    var figures = store.Figures(new HashSet<int> { u.Id });
                     return new
                     {
                         UserId = u.Id, u.Username, IsCurrent = u.Id == account.Id, figures.TotalValue, figures.SpotUsdt,
