@@ -155,8 +155,14 @@ public static class AdminUserEndpoints
                     created_at = u.CreatedAt, last_login_at = u.LastLoginAt,
                 },
                 config = u.Config,
-                api_key = u.ApiKey,
-                push = u.Push,
+                // Whether a key is stored and which channels are on come from the user's own settings.
+                api_key = new { configured = store.UserApiKeys.Any(k => k.UserId == u.Id), locked = u.ApiKey.Locked, locked_reason = u.ApiKey.LockedReason },
+                push = new
+                {
+                    admin_id = u.Push.AdminId, channel_id = u.Push.ChannelId,
+                    telegram_enabled = store.UserPushConfigs.Any(c => c.UserId == u.Id && c.TelegramEnabled),
+                    bark_enabled = store.UserPushConfigs.Any(c => c.UserId == u.Id && c.BarkEnabled),
+                },
                 pnl = new
                 {
                     total_profit = closes.Sum(c => c.Profit), total_closed = closes.Count, win_count = wins,

@@ -27,6 +27,6 @@ public sealed partial class UserRec
     public int? DaysLeft => ExpireAt == "" ? null : (DateTime.Parse(ExpireAt) - DateTime.Now).TotalDays is var d && d >= 0 ? (int)Math.Ceiling(d) : (int)Math.Floor(d);
 }
 
-public sealed record ApiKeyRec(bool Configured = false, bool Locked = false, string? LockedReason = null);
+public sealed record ApiKeyRec(bool Locked = false, string? LockedReason = null);
 
-public sealed record PushRec(string AdminId = "", string ChannelId = "", bool TelegramEnabled = false, bool BarkEnabled = false);
+public sealed record PushRec(string AdminId = "", string ChannelId = "");

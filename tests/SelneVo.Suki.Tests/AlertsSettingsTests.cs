@@ -64,7 +64,7 @@ public class AlertsSettingsTests
 
         Assert.Equal("接口密钥和私钥都不能为空。", Ui.Find<TextBlock>(view, "MessageText").Text);
         Assert.True(Ui.Find<Border>(view, "MessagePanel").IsVisible);
-        Assert.Empty(TestApp.Store.UserApiKeys);
+        Assert.DoesNotContain(TestApp.Store.UserApiKeys, k => k.UserId == 2);
     }
 
     [AvaloniaFact]
