@@ -61,7 +61,7 @@ public static class TradingEndpoints
             var ids = store.Scope(context).Select(u => u.Id).ToHashSet();
             return Api.Ok(context, store.Holdings.Where(h => ids.Contains(h.UserId)).Select(h => Holding(store, Store.Caller(context), h)));
         });
-        // Closes at the current price: the holding becomes a closed position and a log line.
+        // Closes at the current price: the holding becomes a closed position, a sell and a log line.
         user.MapPost("/positions/{id:int}/close", (HttpContext context, int id) =>
         {
             var ids = store.Scope(context).Select(u => u.Id).ToHashSet();
@@ -87,6 +87,11 @@ public static class TradingEndpoints
                 state.SpotUsdt += h.Amount * h.CurrentPrice;
             }
             store.Closes.Add(close);
+            store.Trades.Add(new TradeRec
+            {
+                Id = store.NextId(store.Trades, t => t.Id), UserId = h.UserId, Symbol = h.Symbol, Side = "sell",
+                Price = h.CurrentPrice, Amount = h.Amount, Profit = profit, Reason = "manual", Time = close.ClosedTime,
+            });
             store.Logs.Add(new LogRec
             {
                 Id = store.NextId(store.Logs, l => l.Id), UserId = h.UserId, Symbol = h.Symbol, Action = "manual_close",

@@ -85,6 +85,8 @@ public class DashboardPositionsTests
         var close = TestApp.Store.Closes.Last();
         // 0.05 BTC at 99180 less its cost of 4825.
         Assert.Equal(("BTC/USDT", "manual", 134.0), (close.Symbol, close.Reason, Math.Round(close.Profit, 2)));
+        var sell = TestApp.Store.Trades.Last();
+        Assert.Equal(("BTC/USDT", "sell", 134.0), (sell.Symbol, sell.Side, Math.Round(sell.Profit!.Value, 2)));
     }
 
     [AvaloniaFact]
