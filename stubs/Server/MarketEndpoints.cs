@@ -1,3 +1,5 @@
+// Stand-in for the trading service's HTTP API: the trading calendar, the scanner and its candles,
+// and the accounts overview.
 using System.Text.Json.Serialization;
 
 namespace StandIn;

@@ -1,3 +1,4 @@
+// Stand-in for the trading service's HTTP API: the fund flow, operation log and candidates.
 namespace StandIn;
 
 /// <summary>The account's fund flow, operation log and pending candidates.</summary>
