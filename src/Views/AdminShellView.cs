@@ -5,8 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
-using Avalonia.Media.Immutable;
-using Avalonia.Styling;
 using Material.Icons;
 using Material.Icons.Avalonia;
 
@@ -88,53 +86,7 @@ public sealed class AdminShellView : UserControl
             return button;
         }
 
-        // The same nav look as ShellView's: the active style comes after hover and pressed so it wins.
-        var clear = new ImmutableSolidColorBrush(0x00FFFFFFu);
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button"))
-        {
-            Setters =
-            {
-                new Setter(Layoutable.HeightProperty, 42d),
-                new Setter(TemplatedControl.PaddingProperty, new Thickness(12, 0, 12, 0)),
-                new Setter(Layoutable.MarginProperty, new Thickness(2, 1, 2, 1)),
-                new Setter(TemplatedControl.BackgroundProperty, clear),
-                new Setter(TemplatedControl.BorderBrushProperty, clear),
-                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
-                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.NavText")),
-                new Setter(TemplatedControl.FontSizeProperty, 14d),
-                new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(10)),
-                new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
-                new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
-            },
-        });
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class(":pointerover"))
-        {
-            Setters =
-            {
-                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.AccentSoft")),
-                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextSecondary")),
-            },
-        });
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class("active"))
-        {
-            Setters =
-            {
-                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.ActiveNav")),
-                new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("GARROREX.Accent")),
-                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(3, 0, 0, 0)),
-                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextPrimary")),
-                new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
-            },
-        });
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Descendant().OfType<MaterialIcon>())
-        {
-            Setters =
-            {
-                new Setter(Layoutable.WidthProperty, 18d),
-                new Setter(Layoutable.HeightProperty, 18d),
-                new Setter(Layoutable.MarginProperty, new Thickness(0, 0, 9, 0)),
-            },
-        });
+        ShellView.AddNavStyles(Styles);
 
         var rootGrid = Res(new Grid { Margin = new Thickness(14), ColumnDefinitions = new ColumnDefinitions("230,*"), ColumnSpacing = 12 },
             Panel.BackgroundProperty, "GARROREX.WindowBackground");

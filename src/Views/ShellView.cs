@@ -25,6 +25,73 @@ public partial class ShellView : UserControl
     private static void BindResource(AvaloniaObject target, AvaloniaProperty property, string key)
         => target.Bind(property, new DynamicResourceExtension(key));
 
+    /// <summary>The sidebar buttons' look; the administrator's shell uses it too.</summary>
+    internal static void AddNavStyles(Styles styles)
+    {
+        // The background and border use a fully transparent brush (alpha 0) rather than none. A
+        // non-null brush keeps the whole 42-pixel row hit-testable, not just the icon and label.
+        styles.Add(new Style(x => x.OfType<Button>().Class("nav-button"))
+        {
+            Setters =
+            {
+                new Setter(Layoutable.HeightProperty, 42d),
+                new Setter(TemplatedControl.PaddingProperty, new Thickness(12, 0, 12, 0)),
+                new Setter(Layoutable.MarginProperty, new Thickness(2, 1, 2, 1)),
+                new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
+                new Setter(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
+                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
+                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.NavText")),
+                new Setter(TemplatedControl.FontSizeProperty, 14d),
+                new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(10)),
+                new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
+                new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
+            },
+        });
+        styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class(":pointerover"))
+        {
+            Setters =
+            {
+                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.AccentSoft")),
+                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
+                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextSecondary")),
+            },
+        });
+        styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class(":pressed"))
+        {
+            Setters =
+            {
+                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.ActiveNav")),
+            },
+        });
+        // This style is added after the :pointerover and :pressed styles and sets the same
+        // properties. Later styles of equal specificity win, so an active button keeps its active
+        // look while hovered or pressed. Moving this block above those two would let hover
+        // override it.
+        styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class("active"))
+        {
+            Setters =
+            {
+                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.ActiveNav")),
+                new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("GARROREX.Accent")),
+                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(3, 0, 0, 0)),
+                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextPrimary")),
+                new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
+            },
+        });
+        // This reaches the icon through the button template and content grid, so it applies to
+        // every nav button, including the updates button with its extra column. The 18 + 9 margin
+        // fits inside the 27-pixel first column that NavButton creates.
+        styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Descendant().OfType<MaterialIcon>())
+        {
+            Setters =
+            {
+                new Setter(Layoutable.WidthProperty, 18d),
+                new Setter(Layoutable.HeightProperty, 18d),
+                new Setter(Layoutable.MarginProperty, new Thickness(0, 0, 9, 0)),
+            },
+        });
+    }
+
     private void BuildLayout()
     {
         var nameScope = new NameScope();
@@ -65,68 +132,7 @@ public partial class ShellView : UserControl
             return button;
         }
 
-        // The background and border use a fully transparent brush (alpha 0) rather than none. A
-        // non-null brush keeps the whole 42-pixel row hit-testable, not just the icon and label.
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button"))
-        {
-            Setters =
-            {
-                new Setter(Layoutable.HeightProperty, 42d),
-                new Setter(TemplatedControl.PaddingProperty, new Thickness(12, 0, 12, 0)),
-                new Setter(Layoutable.MarginProperty, new Thickness(2, 1, 2, 1)),
-                new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
-                new Setter(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
-                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
-                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.NavText")),
-                new Setter(TemplatedControl.FontSizeProperty, 14d),
-                new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(10)),
-                new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
-                new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
-            },
-        });
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class(":pointerover"))
-        {
-            Setters =
-            {
-                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.AccentSoft")),
-                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
-                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextSecondary")),
-            },
-        });
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class(":pressed"))
-        {
-            Setters =
-            {
-                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.ActiveNav")),
-            },
-        });
-        // This style is added after the :pointerover and :pressed styles and sets the same
-        // properties. Later styles of equal specificity win, so an active button keeps its active
-        // look while hovered or pressed. Moving this block above those two would let hover
-        // override it.
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Class("active"))
-        {
-            Setters =
-            {
-                new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("GARROREX.ActiveNav")),
-                new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("GARROREX.Accent")),
-                new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(3, 0, 0, 0)),
-                new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("GARROREX.TextPrimary")),
-                new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
-            },
-        });
-        // This reaches the icon through the button template and content grid, so it applies to
-        // every nav button, including the updates button with its extra column. The 18 + 9 margin
-        // fits inside the 27-pixel first column that NavButton creates.
-        Styles.Add(new Style(x => x.OfType<Button>().Class("nav-button").Descendant().OfType<MaterialIcon>())
-        {
-            Setters =
-            {
-                new Setter(Layoutable.WidthProperty, 18d),
-                new Setter(Layoutable.HeightProperty, 18d),
-                new Setter(Layoutable.MarginProperty, new Thickness(0, 0, 9, 0)),
-            },
-        });
+        AddNavStyles(Styles);
 
         // The first column is fixed at 230 pixels for the sidebar, and the second takes the rest
         // of the width for page content.
