@@ -26,7 +26,7 @@ public static class AdminTradeEndpoints
                     price = t.Price,
                     amount = t.Amount,
                     quote_amount = Math.Round(t.Price * t.Amount, 2),
-                    profit = t.Profit,
+                    profit = Money(t.Profit),
                     reason = t.Reason,
                     status = t.Status,
                     created_at = t.At.ToString("yyyy-MM-dd HH:mm:ss"),
@@ -43,11 +43,14 @@ public static class AdminTradeEndpoints
                 csv.AppendLine(string.Join(",", t.Id, t.UserId, store.FindUser(t.UserId)?.Username, t.Symbol, t.Side,
                     t.Price.ToString(CultureInfo.InvariantCulture), t.Amount.ToString(CultureInfo.InvariantCulture),
                     Math.Round(t.Price * t.Amount, 2).ToString(CultureInfo.InvariantCulture),
-                    t.Profit?.ToString(CultureInfo.InvariantCulture), t.Reason, t.Status, t.At.ToString("yyyy-MM-dd HH:mm:ss")));
+                    Money(t.Profit)?.ToString(CultureInfo.InvariantCulture), t.Reason, t.Status, t.At.ToString("yyyy-MM-dd HH:mm:ss")));
             }
             return Results.File(Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(csv.ToString())).ToArray(), "text/csv", "trades.csv");
         });
     }
+
+    /// <summary>A profit rounded to two places, as the service's other money figures are.</summary>
+    private static double? Money(double? value) => value is { } v ? Math.Round(v, 2) : null;
 
     private static string Name(Store store, int id) => store.FindUser(id) is { } u ? (u.Nickname != "" ? u.Nickname : u.Username) : $"#{id}";
 

@@ -43,6 +43,13 @@ public class AdminRecordsTests
             await Ui.WaitUntil(() => total.Text!.StartsWith("已导出："));
             var rows = File.ReadAllLines(total.Text!["已导出：".Length..]).Skip(1).Select(l => int.Parse(l.Split(',')[0]).ToString()).ToList();
             Assert.Equal(expected.Select(id => id.ToString()).OrderBy(id => id), rows.OrderBy(id => id));
+
+            // A refused export shows the service's message and writes no file.
+            var downloads = Path.GetDirectoryName(total.Text!["已导出：".Length..])!;
+            Ui.Find<TextBox>(page, "DateFromBox").Text = "2026-13-45";
+            Ui.Click(ButtonOf(page, "导出 CSV"));
+            await Ui.WaitUntil(() => Ui.Find<TextBlock>(page, "ErrorText").Text == "日期格式应为 YYYY-MM-DD");
+            Assert.Single(Directory.GetFiles(downloads));
         }
         finally
         {
