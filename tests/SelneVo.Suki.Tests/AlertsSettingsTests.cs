@@ -124,6 +124,20 @@ public class AlertsSettingsTests
     public async Task Profile_rename_needs_the_right_password_and_a_free_name_then_a_new_login()
     {
         var view = await OpenAsync<SettingsView>("settings");
+        var shell = view.FindLogicalAncestorOfType<ShellView>()!;
+        var card = shell.Get<TextBlock>("SidebarUserNameText");
+        await Ui.WaitUntil(() => Ui.Find<TextBox>(view, "NicknameBox").Text == "张三");
+        Ui.Find<TextBox>(view, "NicknameBox").Text = "张三丰";
+        Ui.Click(ButtonOf(view, "保存资料"));
+        await Ui.WaitUntil(() => card.Text == "张三丰");
+
+        // A change made elsewhere shows in the card and the greeting after the top bar's refresh.
+        TestApp.Store.FindUser(2)!.Nickname = "张三";
+        shell.NavigateTo("dashboard");
+        Ui.Click(shell.GetLogicalDescendants().OfType<Button>().First(b => Equals(ToolTip.GetTip(b), "刷新当前页面")));
+        await Ui.WaitUntil(() => card.Text == "张三" && Ui.Find<TextBlock>((Control)shell.Get<ContentControl>("PageHost").Content!, "GreetingText").Text!.EndsWith("，张三"));
+        shell.NavigateTo("settings");
+        view = (SettingsView)shell.Get<ContentControl>("PageHost").Content!;
         var name = Ui.Find<TextBox>(view, "UserNameBox");
         var password = Ui.Find<TextBox>(view, "UsernamePasswordBox");
         var message = Ui.Find<TextBlock>(view, "MessageText");
