@@ -65,8 +65,6 @@ public static class ThemeManager
 
     public static string Current { get; private set; } = Ocean;
 
-    public static event EventHandler? ThemeChanged;
-
     /// <summary>Captures App.axaml's dark palette and applies the saved theme.</summary>
     public static void Initialize()
     {
@@ -117,7 +115,6 @@ public static class ThemeManager
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
             File.WriteAllText(FilePath, Current);
         }
-        ThemeChanged?.Invoke(null, EventArgs.Empty);
     }
 
     /// <summary>The brush under a key of the current theme; never null (transparent when the key is unknown).</summary>

@@ -124,7 +124,8 @@ public partial class AnalyticsView : UserControl
 
     private static string Signed(decimal value) => (value >= 0 ? "+" : "") + Format.Usdt((double)value);
 
-    private static string DayText(AnalyticsDailyProfit day) => $"{Signed(day.ProfitUsdt)} · {day.Day[5..]}";
+    /// <summary>The day first, then its profit without the unit, so the whole text fits in its tile.</summary>
+    private static string DayText(AnalyticsDailyProfit day) => $"{day.Day[5..]} {(day.ProfitUsdt >= 0 ? "+" : "")}{Format.Number((double)day.ProfitUsdt)}";
 
     private static void Tone(TextBlock text, decimal value)
         => text.Foreground = new ImmutableSolidColorBrush(value < 0 ? 0xFFFCA5A5 : 0xFF4ADE80);

@@ -55,6 +55,8 @@ public class AnalyticsTests
         var loss = -closes.Where(c => c.Profit < 0).Sum(c => (decimal)c.Profit);
         Assert.Equal($"{closes.Count(c => c.Profit > 0) * 100m / closes.Count:N1}%", Text(view, "WinRateText"));
         Assert.Equal(Math.Round(gain / loss, 2).ToString("N2"), Text(view, "ProfitFactorText"));
+        var best = Closes(30).GroupBy(c => DateTime.Parse(c.ClosedTime).Date).MaxBy(d => d.Sum(c => (decimal)c.Profit))!;
+        Assert.Equal($"{best.Key:MM-dd} +{best.Sum(c => (decimal)c.Profit):N2}", Text(view, "BestDayText"));
 
         var recent = Ui.Find<ItemsControl>(view, "RecentItems");
         var newest = closes.OrderByDescending(c => c.ClosedTime).Take(6).Select(c => (int?)c.Id);
