@@ -50,9 +50,10 @@ public sealed class AdminGlobalConfigData
                             ?? new List<AdminConfigItem>();
                 result[kvp.Key] = items;
             }
-            catch
+            catch (JsonException ex)
             {
-                result[kvp.Key] = new List<AdminConfigItem>();
+                // A group that can't be read is reported, not shown as an empty group.
+                throw new JsonException($"配置分组 {kvp.Key} 无法读取：{ex.Message}", ex);
             }
         }
         return result;

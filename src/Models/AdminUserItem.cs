@@ -177,7 +177,7 @@ public sealed class FlexibleCountJsonConverter : JsonConverter<FlexibleCount>
             // Strings are parsed with the invariant culture so "1,234" and "12.5" do not depend on
             // the user's locale; a string matching neither format falls through to the exception
             // below.
-            if (int.TryParse(text, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int value))
+            if (int.TryParse(text, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out int value))
                 return new FlexibleCount(value, IsExact: true);
             if (decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal decimalValue))
                 return new FlexibleCount((int)Math.Round(decimalValue, MidpointRounding.AwayFromZero), IsExact: false);

@@ -100,9 +100,9 @@ public sealed class AdminApi
     public Task<object> PublishBotChannelNoticeAsync(string message) => _api.AdminPostAsync<object>("/v1/admin/bot-config/channel-notice", new { message });
     public Task<List<AdminChannelPostData>> GetChannelPostsAsync() => _api.AdminGetAsync<List<AdminChannelPostData>>("/v1/admin/channel-posts");
     /// <summary>
-    /// Builds a multipart form and hands it to the upload call. The content and the file streams it
-    /// wraps are not disposed here. Every path is opened immediately, so a missing or locked file
-    /// throws before any request is sent.
+    /// Builds a multipart form and hands it to the upload call, whose request disposes the content and
+    /// the file streams it wraps. Every path is opened immediately, so a missing or locked file
+    /// disposes the streams opened so far and throws before any request is sent.
     /// </summary>
     public Task<AdminChannelPostCreateResult> CreateChannelPostAsync(string title, string caption, DateTimeOffset? scheduledAt, bool autoPin, bool sendNow, string repeatType, IReadOnlyList<string> imagePaths)
     {
@@ -117,21 +117,29 @@ public sealed class AdminApi
         // value the field is left out, not sent empty.
         if (scheduledAt.HasValue)
             content.Add(new StringContent(scheduledAt.Value.ToUniversalTime().ToString("O")), "scheduled_at");
-        foreach (var path in imagePaths)
+        try
         {
-            var stream = new StreamContent(File.OpenRead(path));
-            // The media type comes only from the extension, compared in lower case: .png gives
-            // image/png, .webp gives image/webp, and anything else, including .gif or no
-            // extension, is labelled image/jpeg.
-            stream.Headers.ContentType = new MediaTypeHeaderValue(Path.GetExtension(path).ToLowerInvariant() switch
+            foreach (var path in imagePaths)
             {
-                ".png" => "image/png",
-                ".webp" => "image/webp",
-                _ => "image/jpeg",
-            });
-            // Every image shares the field name "images", so the server receives them as one
-            // repeated field, in the order of imagePaths.
-            content.Add(stream, "images", Path.GetFileName(path));
+                var stream = new StreamContent(File.OpenRead(path));
+                // The media type comes only from the extension, compared in lower case: .png gives
+                // image/png, .webp gives image/webp, and anything else, including .gif or no
+                // extension, is labelled image/jpeg.
+                stream.Headers.ContentType = new MediaTypeHeaderValue(Path.GetExtension(path).ToLowerInvariant() switch
+                {
+                    ".png" => "image/png",
+                    ".webp" => "image/webp",
+                    _ => "image/jpeg",
+                });
+                // Every image shares the field name "images", so the server receives them as one
+                // repeated field, in the order of imagePaths.
+                content.Add(stream, "images", Path.GetFileName(path));
+            }
+        }
+        catch
+        {
+            content.Dispose();
+            throw;
         }
         return _api.AdminUploadAsync<AdminChannelPostCreateResult>("/v1/admin/channel-posts", content);
     }

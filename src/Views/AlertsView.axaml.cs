@@ -47,8 +47,16 @@ public partial class AlertsView : UserControl
             return;
         }
 
-        await App.Api.AckAlertAsync(alert.Id);
-        await LoadAsync();
+        try
+        {
+            await App.Api.AckAlertAsync(alert.Id);
+            await LoadAsync();
+        }
+        catch (Exception ex)
+        {
+            ErrorText.Text = ex.Message;
+            ErrorPanel.IsVisible = true;
+        }
     }
 
     private async void Status_Changed(object? sender, SelectionChangedEventArgs e)

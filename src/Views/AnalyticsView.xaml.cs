@@ -765,8 +765,9 @@ public partial class AnalyticsView : UserControl
     private AnalyticsSummary BuildSummaryFromTrades(AnalyticsTrade[] trades)
     {
         var now = DateTimeOffset.Now;
-        var cutoff7 = now.AddDays(-7);
-        var cutoff30 = now.AddDays(-30);
+        // Midnight at the start of the window's first day, as SumByDays counts the profits.
+        var cutoff7 = now.Date.AddDays(-6);
+        var cutoff30 = now.Date.AddDays(-29);
         var dailyRecords = trades
             .Select(item => new AnalyticsDailyRecord
             {
@@ -781,10 +782,10 @@ public partial class AnalyticsView : UserControl
             Profit7dUsdt = SumByDays(dailyRecords, 7),
             Profit30dUsdt = SumByDays(dailyRecords, 30),
             ProfitAllUsdt = dailyRecords.Sum(item => item.RealizedPnl),
-            WinningTrades7d = dailyRecords.Where(item => item.RealizedPnl > 0 && item.ClosedAt >= cutoff7).Sum(item => item.TradeCount),
-            LosingTrades7d = dailyRecords.Where(item => item.RealizedPnl < 0 && item.ClosedAt >= cutoff7).Sum(item => item.TradeCount),
-            WinningTrades30d = dailyRecords.Where(item => item.RealizedPnl > 0 && item.ClosedAt >= cutoff30).Sum(item => item.TradeCount),
-            LosingTrades30d = dailyRecords.Where(item => item.RealizedPnl < 0 && item.ClosedAt >= cutoff30).Sum(item => item.TradeCount),
+            WinningTrades7d = dailyRecords.Where(item => item.RealizedPnl > 0 && item.ClosedAt.Date >= cutoff7).Sum(item => item.TradeCount),
+            LosingTrades7d = dailyRecords.Where(item => item.RealizedPnl < 0 && item.ClosedAt.Date >= cutoff7).Sum(item => item.TradeCount),
+            WinningTrades30d = dailyRecords.Where(item => item.RealizedPnl > 0 && item.ClosedAt.Date >= cutoff30).Sum(item => item.TradeCount),
+            LosingTrades30d = dailyRecords.Where(item => item.RealizedPnl < 0 && item.ClosedAt.Date >= cutoff30).Sum(item => item.TradeCount),
             WinningTradesAll = dailyRecords.Where(item => item.RealizedPnl > 0).Sum(item => item.TradeCount),
             LosingTradesAll = dailyRecords.Where(item => item.RealizedPnl < 0).Sum(item => item.TradeCount),
             DailyProfit30d = BuildDailyProfitListByDays(dailyRecords, 30),
@@ -821,10 +822,10 @@ public partial class AnalyticsView : UserControl
             AverageLossUsdt = losses.Length == 0 ? null : (decimal?)losses.Average(item => item.RealizedPnl),
             ProfitFactor = CalculateProfitFactorFromTrades(decisions),
             AverageTradeUsdt = decisions.Length == 0 ? null : (decimal?)decisions.Average(item => item.RealizedPnl),
-            BestTradeUsdt = decisions.Length == 0 ? null : (decimal?)decisions.Max(item => item.RealizedPnl),
-            WorstTradeUsdt = decisions.Length == 0 ? null : (decimal?)decisions.Min(item => item.RealizedPnl),
-            BestTrade = ReasonTrade(decisions.OrderByDescending(item => item.RealizedPnl).ThenByDescending(item => item.ClosedAt).FirstOrDefault(), "还没有可展示的盈利平仓记录。"),
-            WorstTrade = ReasonTrade(decisions.OrderBy(item => item.RealizedPnl).ThenByDescending(item => item.ClosedAt).FirstOrDefault(), "还没有可展示的亏损平仓记录。"),
+            BestTradeUsdt = wins.Length == 0 ? null : (decimal?)wins.Max(item => item.RealizedPnl),
+            WorstTradeUsdt = losses.Length == 0 ? null : (decimal?)losses.Min(item => item.RealizedPnl),
+            BestTrade = ReasonTrade(wins.OrderByDescending(item => item.RealizedPnl).ThenByDescending(item => item.ClosedAt).FirstOrDefault(), "还没有可展示的盈利平仓记录。"),
+            WorstTrade = ReasonTrade(losses.OrderBy(item => item.RealizedPnl).ThenByDescending(item => item.ClosedAt).FirstOrDefault(), "还没有可展示的亏损平仓记录。"),
             RecentTrades = decisions
                 .OrderByDescending(item => item.ClosedAt)
                 .Take(6)

@@ -53,6 +53,12 @@ public class AlertsSettingsTests
         await Ui.WaitUntil(() => Alerts(view).Count == 2);
         Assert.DoesNotContain(Alerts(view), a => a.Id == 1);
         Assert.Equal("未处理 2 条 · 已确认 2 条", Ui.Find<TextBlock>(view, "SummaryText").Text);
+
+        // A refused acknowledge shows the service's message on the page.
+        TestApp.Store.UserAlerts.RemoveAll(a => a.Id == 2);
+        Ui.Click(ButtonOf(view, "确认告警"));
+        await Ui.WaitUntil(() => Ui.Find<Border>(view, "ErrorPanel").IsVisible);
+        Assert.Equal("告警不存在", Ui.Find<TextBlock>(view, "ErrorText").Text);
     }
 
     [AvaloniaFact]
