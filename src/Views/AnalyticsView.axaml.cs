@@ -797,7 +797,7 @@ public partial class AnalyticsView : UserControl
         // Each input becomes one record. Win rate divides by all records, so zero-PnL trades lower
         // the rate without counting as losses. For example, 3 wins, 1 loss and 1 flat trade give
         // 60%.
-        var decisions = trades
+        var records = trades
             .Select(item => new AnalyticsTradeRecord
             {
                 Id = item.Id ?? string.Empty,
@@ -810,23 +810,23 @@ public partial class AnalyticsView : UserControl
             })
             .ToArray();
 
-        var wins = decisions.Where(item => item.RealizedPnl > 0).ToArray();
-        var losses = decisions.Where(item => item.RealizedPnl < 0).ToArray();
+        var wins = records.Where(item => item.RealizedPnl > 0).ToArray();
+        var losses = records.Where(item => item.RealizedPnl < 0).ToArray();
         return new AnalyticsTradeQuality
         {
-            TradeCount = decisions.Length,
+            TradeCount = records.Length,
             WinCount = wins.Length,
             LossCount = losses.Length,
-            WinRatePct = decisions.Length == 0 ? null : wins.Length * 100m / decisions.Length,
+            WinRatePct = records.Length == 0 ? null : wins.Length * 100m / records.Length,
             AverageWinUsdt = wins.Length == 0 ? null : wins.Average(item => item.RealizedPnl),
             AverageLossUsdt = losses.Length == 0 ? null : losses.Average(item => item.RealizedPnl),
-            ProfitFactor = CalculateProfitFactorFromTrades(decisions),
-            AverageTradeUsdt = decisions.Length == 0 ? null : decisions.Average(item => item.RealizedPnl),
+            ProfitFactor = CalculateProfitFactorFromTrades(records),
+            AverageTradeUsdt = records.Length == 0 ? null : records.Average(item => item.RealizedPnl),
             BestTradeUsdt = wins.Length == 0 ? null : wins.Max(item => item.RealizedPnl),
             WorstTradeUsdt = losses.Length == 0 ? null : losses.Min(item => item.RealizedPnl),
             BestTrade = ReasonTrade(wins.OrderByDescending(item => item.RealizedPnl).ThenByDescending(item => item.ClosedAt).FirstOrDefault(), "还没有可展示的盈利平仓记录。"),
             WorstTrade = ReasonTrade(losses.OrderBy(item => item.RealizedPnl).ThenByDescending(item => item.ClosedAt).FirstOrDefault(), "还没有可展示的亏损平仓记录。"),
-            RecentTrades = decisions
+            RecentTrades = records
                 .OrderByDescending(item => item.ClosedAt)
                 .Take(6)
                 .Select(item => ReasonTrade(item, null)!)
