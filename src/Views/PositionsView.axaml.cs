@@ -255,7 +255,7 @@ public partial class PositionsView : UserControl
     private void Refresh_Click(object? sender, RoutedEventArgs e) => _ = LoadAsync();
 
     /// <summary>Shows the details of the clicked card's holding.</summary>
-    private void Row_PointerPressed(object? sender, PointerPressedEventArgs e)
+    private void Card_PointerPressed(object? sender, PointerPressedEventArgs e)
     {
         if (sender is not Control { Tag: Holding holding })
             return;
@@ -348,7 +348,7 @@ public partial class PositionsView : UserControl
         card.Bind(Control.TagProperty, new Binding());
         // Registered for both Direct and Bubble so presses on any child element (text, badge,
         // progress bar) still reach the handler after bubbling up to the card.
-        card.AddHandler(InputElement.PointerPressedEvent, Row_PointerPressed, RoutingStrategies.Direct | RoutingStrategies.Bubble);
+        card.AddHandler(InputElement.PointerPressedEvent, Card_PointerPressed, RoutingStrategies.Direct | RoutingStrategies.Bubble);
 
         // The fixed 4-pixel first column holds the profit-colored strip along the card's left
         // edge; the body sits in the star column.
