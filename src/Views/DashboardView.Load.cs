@@ -12,7 +12,6 @@ using SelneVo.Suki.Models;
 using SelneVo.Suki.Services;
 using TalveRo.Helpers;
 using TalveRo.Models;
-using Symbol = Material.Icons.MaterialIconKind;
 
 namespace SelneVo.Suki.Views;
 
