@@ -745,7 +745,7 @@ public partial class DashboardView : UserControl
         TodoCountText = Named(Themed(new TextBlock { Text = "0 项", FontSize = 12 }, TextBlock.ForegroundProperty, "GARROREX.Accent"), "TodoCountText");
         TodoItems = Named(new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSignalCard()),
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildTodoCard()),
         }, "TodoItems");
         TodoEmptyText = Named(Themed(new TextBlock
         {
