@@ -572,7 +572,7 @@ public partial class DashboardView : UserControl
         }, Border.BorderBrushProperty, "GARROREX.BorderStrong"), Border.BackgroundProperty, "GARROREX.SidebarGradient");
 
         // The futures tile is placed in column 1. The spot tile stays in column 0 by default.
-        var futuresTile = AssetTile(NavLabel("合约权益"), FuturesTotalText, FuturesIconKind);
+        var futuresTile = AssetTile(AssetLabel("合约权益"), FuturesTotalText, FuturesIconKind);
         Grid.SetColumn(futuresTile, 1);
 
         var tiles = new Grid
@@ -582,7 +582,7 @@ public partial class DashboardView : UserControl
             Children = { AssetTile(SpotUsdtLabel, SpotUsdtText, TotalValueIconKind), futuresTile },
         };
 
-        var futuresPnlColumn = new StackPanel { Spacing = 4, Children = { NavLabel("合约浮盈亏"), FuturesPnlText } };
+        var futuresPnlColumn = new StackPanel { Spacing = 4, Children = { AssetLabel("合约浮盈亏"), FuturesPnlText } };
         Grid.SetColumn(futuresPnlColumn, 1);
 
         var holdingPanel = Themed(Themed(new Border
@@ -595,7 +595,7 @@ public partial class DashboardView : UserControl
                 ColumnDefinitions = new ColumnDefinitions("*,*"),
                 Children =
                 {
-                    new StackPanel { Spacing = 4, Children = { NavLabel("持仓市值"), HoldingValueText } },
+                    new StackPanel { Spacing = 4, Children = { AssetLabel("持仓市值"), HoldingValueText } },
                     futuresPnlColumn,
                 },
             },
@@ -647,7 +647,7 @@ public partial class DashboardView : UserControl
 
     private static TextBlock AssetValue() => new TextBlock { FontSize = 15, FontWeight = FontWeight.SemiBold };
 
-    private static TextBlock NavLabel(string text) =>
+    private static TextBlock AssetLabel(string text) =>
         Themed(new TextBlock { Text = text, FontSize = 13 }, TextBlock.ForegroundProperty, "GARROREX.NavText");
 
     /// <summary>
