@@ -10,9 +10,9 @@ namespace SelneVo.Suki.Views;
 
 public partial class HistoryView : UserControl
 {
-    private partial class XamlClosure_25
+    private partial class HistoryTemplates
     {
-        public static object Build_3(IServiceProvider serviceProvider)
+        public static object BuildDayGroup(IServiceProvider serviceProvider)
         {
             var root = new StackPanel();
 
@@ -83,9 +83,9 @@ public partial class HistoryView : UserControl
             var rows = new ItemsControl();
             root.Children.Add(rows);
             rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rows"));
-            // Each row gets a fresh tree from Build_4 and takes its entry as DataContext. The
+            // Each row gets a fresh tree from BuildRow and takes its entry as DataContext. The
             // template's own arguments are ignored, so one template serves every entry.
-            rows.ItemTemplate = new FuncDataTemplate<object>((_, _) => Build_4(serviceProvider) as Control);
+            rows.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildRow(serviceProvider) as Control);
 
             return root;
         }
