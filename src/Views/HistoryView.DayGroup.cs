@@ -12,7 +12,7 @@ public partial class HistoryView : UserControl
 {
     private partial class HistoryTemplates
     {
-        public static object BuildDayGroup(IServiceProvider serviceProvider)
+        public static Control BuildDayGroup(IServiceProvider serviceProvider)
         {
             var root = new StackPanel();
 
@@ -85,7 +85,7 @@ public partial class HistoryView : UserControl
             rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rows"));
             // Each row gets a fresh tree from BuildRow and takes its entry as DataContext. The
             // template's own arguments are ignored, so one template serves every entry.
-            rows.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildRow(serviceProvider) as Control);
+            rows.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildRow(serviceProvider));
 
             return root;
         }

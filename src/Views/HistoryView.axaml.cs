@@ -85,12 +85,12 @@ namespace SelneVo.Suki.Views
         {
             var services = new System.ComponentModel.Design.ServiceContainer();
             services.AddService(typeof(HistoryView), this);
-            return new Avalonia.Controls.Templates.TemplateResult<Control>((Control)HistoryTemplates.BuildDayGroup(services), new NameScope());
+            return new Avalonia.Controls.Templates.TemplateResult<Control>(HistoryTemplates.BuildDayGroup(services), new NameScope());
         }
 
         private partial class HistoryTemplates
         {
-            public static object BuildRow(IServiceProvider serviceProvider)
+            public static Control BuildRow(IServiceProvider serviceProvider)
                 => ((HistoryView)serviceProvider.GetService(typeof(HistoryView))!).BuildHistoryRow();
         }
 
