@@ -13,10 +13,10 @@ namespace SelneVo.Suki.Views;
 
 public partial class AdminUsersView : UserControl
 {
-    private partial class XamlClosure_18
+    private partial class AdminUsersTemplates
     {
         // Builds one user row together with its expandable sub-account panel.
-        public static object Build_1(IServiceProvider provider)
+        public static object BuildUserRow(IServiceProvider provider)
         {
             // Works only when the template is loaded through XAML, because that supplies an
             // IRootObjectProvider; the cast throws if the root object is not an AdminUsersView.
@@ -317,9 +317,9 @@ public partial class AdminUsersView : UserControl
             BindResource(tableBorder, Border.BorderBrushProperty, "GARROREX.Border");
             subPanelContent.Children.Add(tableBorder);
 
-            // The eight widths must match the cell grid that Build_2 creates for each sub-account,
-            // or headers and cells drift out of line. The header indexes 0 to 7 below follow this
-            // order.
+            // The eight widths must match the cell grid that BuildSubAccountRow creates for each
+            // sub-account, or headers and cells drift out of line. The header indexes 0 to 7 below
+            // follow this order.
             var headerGrid = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitions("55,175,90,70,110,110,145,150"),
@@ -340,7 +340,7 @@ public partial class AdminUsersView : UserControl
 
             var subAccountsList = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)Build_2(provider))
+                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildSubAccountRow(provider))
             };
             // The item template ignores its data argument. Each built row takes its data from the
             // DataContext that the ItemsControl assigns.
@@ -351,7 +351,7 @@ public partial class AdminUsersView : UserControl
         }
 
         /// <summary>The sub-account row: the markup under the view's "SubAccountRow" key.</summary>
-        public static object Build_2(IServiceProvider provider)
+        public static object BuildSubAccountRow(IServiceProvider provider)
         {
             var view = (AdminUsersView)((IRootObjectProvider)provider.GetService(typeof(IRootObjectProvider))!).RootObject;
             return ((IDataTemplate)view.Resources["SubAccountRow"]!).Build(null)!;
