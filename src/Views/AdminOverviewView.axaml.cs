@@ -30,7 +30,7 @@ public partial class AdminOverviewView : UserControl
     public AdminOverviewView()
     {
         InitializeComponent();
-        XamlClosure_11.Templates ??= ((StackPanel)Content!).Children.OfType<ItemsControl>().Select(i => i.ItemTemplate!).ToArray();
+        AdminOverviewTemplates.Templates ??= ((StackPanel)Content!).Children.OfType<ItemsControl>().Select(i => i.ItemTemplate!).ToArray();
         PopulateLayout(null!, this);
         _timer.Tick += async (_, _) => await LoadAsync();
         AttachedToVisualTree += async (_, _) =>
@@ -432,7 +432,7 @@ public partial class AdminOverviewView : UserControl
                         CardHeader("收益排行榜", "主账户合并全部子账户累计收益", AccentText("TOP 5", 12)),
                         Named(new ItemsControl
                         {
-                            ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_11.Build_1(serviceProvider))
+                            ItemTemplate = new FuncDataTemplate<object>((_, _) => AdminOverviewTemplates.BuildLeaderboardRow(serviceProvider))
                         }, "LeaderboardItems"),
                         Named(new TextBlock
                         {
@@ -462,7 +462,7 @@ public partial class AdminOverviewView : UserControl
                             Named(WithResource(new TextBlock(), TextBlock.ForegroundProperty, "GARROREX.TextMuted"), "AlertSummaryText")),
                         Named(new ItemsControl
                         {
-                            ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_11.Build_2(serviceProvider))
+                            ItemTemplate = new FuncDataTemplate<object>((_, _) => AdminOverviewTemplates.BuildAlertRow(serviceProvider))
                         }, "AlertItems")
                     }
                 }),
@@ -630,12 +630,12 @@ public partial class AdminOverviewView : UserControl
         };
 }
 
-/// <summary>Hands out the overview's two row templates, read from its .axaml: 1 the leaderboard row, 2 the alert row.</summary>
-internal static class XamlClosure_11
+/// <summary>Hands out the overview's two row templates, read from its .axaml: the leaderboard row, then the alert row.</summary>
+internal static class AdminOverviewTemplates
 {
     internal static Avalonia.Controls.Templates.IDataTemplate[]? Templates;
 
-    public static Control Build_1(IServiceProvider _) => Templates![0].Build(null)!;
+    public static Control BuildLeaderboardRow(IServiceProvider _) => Templates![0].Build(null)!;
 
-    public static Control Build_2(IServiceProvider _) => Templates![1].Build(null)!;
+    public static Control BuildAlertRow(IServiceProvider _) => Templates![1].Build(null)!;
 }
