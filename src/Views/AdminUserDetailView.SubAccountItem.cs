@@ -17,7 +17,7 @@ public partial class AdminUserDetailView : UserControl
     }
 
     // 列表项：头像首字母、名称、状态、持仓数、盈亏
-    private static Control BuildUserListItem()
+    private static Control BuildSubAccountItem()
     {
         var item = new Border();
         item.Classes.Add("detail-list-item");

@@ -308,7 +308,7 @@ public partial class AdminUserDetailView : UserControl
         };
 
         PositionItems = Register(nameScope, new ItemsControl { ItemTemplate = CreateItemTemplate(false) }, "PositionItems");
-        SubItems = Register(nameScope, new ItemsControl { ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildUserListItem()) }, "SubItems");
+        SubItems = Register(nameScope, new ItemsControl { ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSubAccountItem()) }, "SubItems");
         LogItems = Register(nameScope, new ItemsControl { ItemTemplate = LogItemTemplate }, "LogItems");
 
         var positionsPanel = CreatePanel("GARROREX.PanelBackground",
