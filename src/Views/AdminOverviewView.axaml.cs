@@ -294,7 +294,7 @@ public partial class AdminOverviewView : UserControl
                     Spacing = 16,
                     Children =
                     {
-                        CardHeader("平台概览", "用户、活跃度与当前持仓", AccentIcon((MaterialIconKind)1624)),
+                        CardHeader("平台概览", "用户、活跃度与当前持仓", AccentIcon(MaterialIconKind.ChartLine)),
                         new Grid
                         {
                             ColumnDefinitions = new ColumnDefinitions("*,*,*"),
@@ -317,7 +317,7 @@ public partial class AdminOverviewView : UserControl
                     Spacing = 13,
                     Children =
                     {
-                        CardHeader("资金与收益", "今日、累计与账户资产", AccentIcon((MaterialIconKind)7204)),
+                        CardHeader("资金与收益", "今日、累计与账户资产", AccentIcon(MaterialIconKind.WalletOutline)),
                         new Grid
                         {
                             ColumnDefinitions = new ColumnDefinitions("*,Auto"),

@@ -112,10 +112,10 @@ public sealed class AdminShellView : UserControl
         var navList = new StackPanel { Spacing = 2 };
         navList.Children.Add(Res(new TextBlock { Text = "管理中心", FontSize = 11, FontWeight = FontWeight.SemiBold, Margin = new Thickness(12, 4, 0, 7) },
             TextBlock.ForegroundProperty, "GARROREX.TextDim"));
-        navList.Children.Add(NavButton("OverviewButton", "overview", (MaterialIconKind)7140, "全局总览"));
-        navList.Children.Add(NavButton("UsersButton", "users", (MaterialIconKind)70, "用户管理"));
-        navList.Children.Add(NavButton("TradesButton", "trades", (MaterialIconKind)3766, "交易记录"));
-        navList.Children.Add(NavButton("PaymentsButton", "payments", (MaterialIconKind)7204, "授权支付"));
+        navList.Children.Add(NavButton("OverviewButton", "overview", MaterialIconKind.ViewDashboardOutline, "全局总览"));
+        navList.Children.Add(NavButton("UsersButton", "users", MaterialIconKind.AccountGroupOutline, "用户管理"));
+        navList.Children.Add(NavButton("TradesButton", "trades", MaterialIconKind.History, "交易记录"));
+        navList.Children.Add(NavButton("PaymentsButton", "payments", MaterialIconKind.WalletOutline, "授权支付"));
         sidebarGrid.Children.Add(new ScrollViewer { [Grid.RowProperty] = 1, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = navList });
 
         var avatarText = Res(Named(new TextBlock { FontWeight = FontWeight.SemiBold, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center }, "AvatarText"),

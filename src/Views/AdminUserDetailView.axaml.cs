@@ -205,7 +205,7 @@ public partial class AdminUserDetailView : UserControl
                         CreateText("当前账户资产合计", 12, "#FFDCEAFF")
                     }
                 },
-                CreateIconBadge((MaterialIconKind)7204))
+                CreateIconBadge(MaterialIconKind.WalletOutline))
         };
 
         ProfitText = Register(nameScope, new TextBlock
@@ -246,7 +246,7 @@ public partial class AdminUserDetailView : UserControl
                         ProfitNoteText
                     }
                 },
-                CreateIconBadge((MaterialIconKind)6930))
+                CreateIconBadge(MaterialIconKind.TrendingUp))
         }, "ProfitCard");
         Grid.SetColumn(ProfitCard, 1);
 
@@ -254,7 +254,7 @@ public partial class AdminUserDetailView : UserControl
         BindResource(PositionsCountText, TextBlock.ForegroundProperty, "GARROREX.AccentText");
         var positionsIcon = new MaterialIcon
         {
-            Kind = (MaterialIconKind)1624,
+            Kind = MaterialIconKind.ChartLine,
             Width = 20,
             Height = 20,
             HorizontalAlignment = HorizontalAlignment.Center,
@@ -269,7 +269,7 @@ public partial class AdminUserDetailView : UserControl
         WinRateNoteText = Register(nameScope, new TextBlock { Text = "—" }, "WinRateNoteText");
         var winRateIcon = new MaterialIcon
         {
-            Kind = (MaterialIconKind)6618,
+            Kind = MaterialIconKind.Target,
             Width = 20,
             Height = 20,
             Foreground = Brush.Parse("#FF4ADE80"),
@@ -291,13 +291,13 @@ public partial class AdminUserDetailView : UserControl
         ConfigText = Register(nameScope, CreateInfoText(), "ConfigText");
 
         var basicPanel = CreatePanel("GARROREX.PanelBackground",
-            CreateInfoSection((MaterialIconKind)103, "#FF1769D2", "基本信息", BasicText));
+            CreateInfoSection(MaterialIconKind.AccountOutline, "#FF1769D2", "基本信息", BasicText));
         var apiPanel = CreatePanel("GARROREX.PanelSoft",
-            CreateInfoSection((MaterialIconKind)2089, "#FFA76A00", "接口与推送", ApiText),
+            CreateInfoSection(MaterialIconKind.Connection, "#FFA76A00", "接口与推送", ApiText),
             Brush.Parse("#FF3B3828"));
         Grid.SetColumn(apiPanel, 1);
         var configPanel = CreatePanel("GARROREX.PanelSoft",
-            CreateInfoSection((MaterialIconKind)6977, "#FF1769D2", "策略参数", ConfigText));
+            CreateInfoSection(MaterialIconKind.TuneVariant, "#FF1769D2", "策略参数", ConfigText));
         Grid.SetColumn(configPanel, 2);
 
         var infoGrid = new Grid
@@ -312,9 +312,9 @@ public partial class AdminUserDetailView : UserControl
         LogItems = Register(nameScope, new ItemsControl { ItemTemplate = LogItemTemplate }, "LogItems");
 
         var positionsPanel = CreatePanel("GARROREX.PanelBackground",
-            CreateListSection("当前持仓", "成本、数量与加仓情况", (MaterialIconKind)1620, PositionItems));
+            CreateListSection("当前持仓", "成本、数量与加仓情况", MaterialIconKind.ChartDonut, PositionItems));
         var subsPanel = CreatePanel("GARROREX.PanelBackground",
-            CreateListSection("子账户", "收益金额与百分比", (MaterialIconKind)70, SubItems));
+            CreateListSection("子账户", "收益金额与百分比", MaterialIconKind.AccountGroupOutline, SubItems));
         Grid.SetColumn(subsPanel, 1);
 
         var listsGrid = new Grid
@@ -325,7 +325,7 @@ public partial class AdminUserDetailView : UserControl
         };
 
         var logsPanel = CreatePanel("GARROREX.PanelBackground",
-            CreateListSection("最近日志", "账户最近操作与系统事件", (MaterialIconKind)2863, LogItems));
+            CreateListSection("最近日志", "账户最近操作与系统事件", MaterialIconKind.FileDocumentOutline, LogItems));
 
         ErrorText = Register(nameScope, new TextBlock
         {
