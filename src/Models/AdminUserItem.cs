@@ -30,7 +30,7 @@ public sealed class AdminUserItem : System.ComponentModel.INotifyPropertyChanged
     public int? DaysLeft { get; set; }
     public string? CreatedAt { get; set; }
     public string? LastLoginAt { get; set; }
-    public System.Collections.ObjectModel.ObservableCollection<AdminSubAccountItem> SubAccounts { get; } = new();
+    public ObservableCollection<AdminSubAccountItem> SubAccounts { get; } = new();
 
     // ---- 格式化辅助 ----
     public string DisplayName => !string.IsNullOrWhiteSpace(NickName) ? NickName : Username;
