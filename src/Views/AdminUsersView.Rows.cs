@@ -16,7 +16,7 @@ public partial class AdminUsersView : UserControl
     private partial class AdminUsersTemplates
     {
         // Builds one user row together with its expandable sub-account panel.
-        public static object BuildUserRow(IServiceProvider provider)
+        public static Control BuildUserRow(IServiceProvider provider)
         {
             // Works only when the template is loaded through XAML, because that supplies an
             // IRootObjectProvider; the cast throws if the root object is not an AdminUsersView.
@@ -340,7 +340,7 @@ public partial class AdminUsersView : UserControl
 
             var subAccountsList = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildSubAccountRow(provider))
+                ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSubAccountRow(provider))
             };
             // The item template ignores its data argument. Each built row takes its data from the
             // DataContext that the ItemsControl assigns.
@@ -351,7 +351,7 @@ public partial class AdminUsersView : UserControl
         }
 
         /// <summary>The sub-account row: the markup under the view's "SubAccountRow" key.</summary>
-        public static object BuildSubAccountRow(IServiceProvider provider)
+        public static Control BuildSubAccountRow(IServiceProvider provider)
         {
             var view = (AdminUsersView)((IRootObjectProvider)provider.GetService(typeof(IRootObjectProvider))!).RootObject;
             return ((IDataTemplate)view.Resources["SubAccountRow"]!).Build(null)!;

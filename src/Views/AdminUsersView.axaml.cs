@@ -19,7 +19,7 @@ public partial class AdminUsersView : UserControl
     public AdminUsersView()
     {
         InitializeComponent();
-        UserItems.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)AdminUsersTemplates.BuildUserRow(new RootProvider(this)));
+        UserItems.ItemTemplate = new FuncDataTemplate<object>((_, _) => AdminUsersTemplates.BuildUserRow(new RootProvider(this)));
         AttachedToVisualTree += async (_, _) => await LoadAsync();
     }
 

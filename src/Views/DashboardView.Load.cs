@@ -22,7 +22,7 @@ public partial class DashboardView : UserControl
     /// DataContext the card inherits, normally the alert or insight entry it is templated for. The
     /// same control tree can therefore serve any entry.
     /// </summary>
-    private static Control BuildTodoCard()
+    private static Control BuildTodoItem()
     {
         var card = new Border
         {

@@ -18,9 +18,9 @@ public partial class DashboardView : UserControl
     /// The icon kinds are cast from integer values of the MaterialIconKind enum. Which icon appears
     /// depends on that enum's numbering in the referenced Material.Icons package.
     /// </summary>
-    private const MaterialIconKind TotalValueIconKind = (MaterialIconKind)7204;
-    private const MaterialIconKind ProfitIconKind = (MaterialIconKind)6930;
-    private const MaterialIconKind FuturesIconKind = (MaterialIconKind)1624;
+    private const MaterialIconKind TotalValueIconKind = MaterialIconKind.WalletOutline;
+    private const MaterialIconKind ProfitIconKind = MaterialIconKind.TrendingUp;
+    private const MaterialIconKind FuturesIconKind = MaterialIconKind.ChartLine;
 
     /// <summary>
     /// Every element built through Named is registered here. The scope is attached to this control
@@ -745,7 +745,7 @@ public partial class DashboardView : UserControl
         TodoCountText = Named(Themed(new TextBlock { Text = "0 项", FontSize = 12 }, TextBlock.ForegroundProperty, "GARROREX.Accent"), "TodoCountText");
         TodoItems = Named(new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildTodoCard()),
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildTodoItem()),
         }, "TodoItems");
         TodoEmptyText = Named(Themed(new TextBlock
         {

@@ -214,26 +214,26 @@ public partial class ShellView : UserControl
         navScroll.Content = navList;
 
         navList.Children.Add(SectionHeader("交易中心", new Thickness(12, 4, 0, 7)));
-        var dashboardButton = NavButton("DashboardButton", "dashboard", (MaterialIconKind)7140, "账户总览");
+        var dashboardButton = NavButton("DashboardButton", "dashboard", MaterialIconKind.ViewDashboardOutline, "账户总览");
         // The dashboard entry starts active to match the initial page title "账户总览". If the start
         // page changes, both this line and the title text must change together.
         dashboardButton.Classes.Add("active");
         navList.Children.Add(dashboardButton);
-        navList.Children.Add(NavButton("PositionsButton", "positions", (MaterialIconKind)1624, "当前持仓"));
-        navList.Children.Add(NavButton("HistoryButton", "history", (MaterialIconKind)3766, "平仓记录"));
-        navList.Children.Add(NavButton("FundFlowButton", "fundflow", (MaterialIconKind)7204, "资金流水"));
+        navList.Children.Add(NavButton("PositionsButton", "positions", MaterialIconKind.ChartLine, "当前持仓"));
+        navList.Children.Add(NavButton("HistoryButton", "history", MaterialIconKind.History, "平仓记录"));
+        navList.Children.Add(NavButton("FundFlowButton", "fundflow", MaterialIconKind.WalletOutline, "资金流水"));
 
         navList.Children.Add(SectionHeader("数据洞察", new Thickness(12, 16, 0, 7)));
-        navList.Children.Add(NavButton("AnalyticsButton", "analytics", (MaterialIconKind)1608, "收益分析"));
-        navList.Children.Add(NavButton("CalendarButton", "calendar", (MaterialIconKind)1298, "交易日历"));
-        navList.Children.Add(NavButton("CandidatesButton", "candidates", (MaterialIconKind)5553, "候选机会"));
-        navList.Children.Add(NavButton("ScannerButton", "scanner", (MaterialIconKind)5553, "实时扫描器"));
-        navList.Children.Add(NavButton("AccountsButton", "accounts", (MaterialIconKind)70, "多账户视图"));
+        navList.Children.Add(NavButton("AnalyticsButton", "analytics", MaterialIconKind.ChartAreaspline, "收益分析"));
+        navList.Children.Add(NavButton("CalendarButton", "calendar", MaterialIconKind.CalendarMonthOutline, "交易日历"));
+        navList.Children.Add(NavButton("CandidatesButton", "candidates", MaterialIconKind.Radar, "候选机会"));
+        navList.Children.Add(NavButton("ScannerButton", "scanner", MaterialIconKind.Radar, "实时扫描器"));
+        navList.Children.Add(NavButton("AccountsButton", "accounts", MaterialIconKind.AccountGroupOutline, "多账户视图"));
 
         navList.Children.Add(SectionHeader("账户与风控", new Thickness(12, 16, 0, 7)));
-        navList.Children.Add(NavButton("AlertsButton", "alerts", (MaterialIconKind)933, "风控告警"));
+        navList.Children.Add(NavButton("AlertsButton", "alerts", MaterialIconKind.BellOutline, "风控告警"));
 
-        var updatesButton = NavButton("UpdatesButton", "updates", (MaterialIconKind)1933, "更新中心");
+        var updatesButton = NavButton("UpdatesButton", "updates", MaterialIconKind.CloudDownloadOutline, "更新中心");
         // The cast holds only because NavButton always sets a Grid as content. If NavButton
         // changes its content type, this line throws InvalidCastException.
         var updatesGrid = (Grid)updatesButton.Content!;
@@ -262,14 +262,14 @@ public partial class ShellView : UserControl
         updatesGrid.Children.Add(updatesBadge);
         navList.Children.Add(updatesButton);
 
-        navList.Children.Add(NavButton("LogsButton", "logs", (MaterialIconKind)2863, "操作日志"));
-        navList.Children.Add(NavButton("GuideButton", "guide", (MaterialIconKind)1064, "使用说明"));
+        navList.Children.Add(NavButton("LogsButton", "logs", MaterialIconKind.FileDocumentOutline, "操作日志"));
+        navList.Children.Add(NavButton("GuideButton", "guide", MaterialIconKind.BookOpenPageVariantOutline, "使用说明"));
 
         var sidebarFooter = new StackPanel { Spacing = 8 };
         Grid.SetRow(sidebarFooter, 2);
         sidebarGrid.Children.Add(sidebarFooter);
 
-        sidebarFooter.Children.Add(NavButton("SettingsButton", "settings", (MaterialIconKind)2012, "账户设置"));
+        sidebarFooter.Children.Add(NavButton("SettingsButton", "settings", MaterialIconKind.CogOutline, "账户设置"));
 
         var userCard = new Border
         {
@@ -386,7 +386,7 @@ public partial class ShellView : UserControl
         var licenseRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
         licenseRow.Children.Add(new MaterialIcon
         {
-            Kind = (MaterialIconKind)6003,
+            Kind = MaterialIconKind.ShieldCheckOutline,
             Width = 13,
             Height = 13,
             Foreground = new ImmutableSolidColorBrush(0xFFB26A00u)
@@ -428,7 +428,7 @@ public partial class ShellView : UserControl
         refreshButton.Click += Refresh_Click;
         ToolTip.SetTip(refreshButton, "刷新当前页面");
         var refreshContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
-        refreshContent.Children.Add(new MaterialIcon { Kind = (MaterialIconKind)5632, Width = 16, Height = 16 });
+        refreshContent.Children.Add(new MaterialIcon { Kind = MaterialIconKind.Refresh, Width = 16, Height = 16 });
         refreshContent.Children.Add(new TextBlock { Text = "刷新" });
         refreshButton.Content = refreshContent;
         topBar.Children.Add(refreshButton);
@@ -485,7 +485,7 @@ public partial class ShellView : UserControl
         BindResource(dialogIcon, Border.BackgroundProperty, "GARROREX.WarningBackground");
         dialogIcon.Child = new MaterialIcon
         {
-            Kind = (MaterialIconKind)5998,
+            Kind = MaterialIconKind.ShieldAlertOutline,
             Width = 24,
             Height = 24,
             Foreground = new ImmutableSolidColorBrush(0xFFFBBF24u),
@@ -558,7 +558,7 @@ public partial class ShellView : UserControl
         Grid.SetColumn(statusIconFrame, 1);
         BindResource(statusIconFrame, Border.BackgroundProperty, "GARROREX.AccentSoft");
         statusIconFrame.VerticalAlignment = VerticalAlignment.Center;
-        var statusIcon = new MaterialIcon { Kind = (MaterialIconKind)6003, Width = 22, Height = 22 };
+        var statusIcon = new MaterialIcon { Kind = MaterialIconKind.ShieldCheckOutline, Width = 22, Height = 22 };
         BindResource(statusIcon, TemplatedControl.ForegroundProperty, "GARROREX.AccentText");
         statusIcon.HorizontalAlignment = HorizontalAlignment.Center;
         statusIcon.VerticalAlignment = VerticalAlignment.Center;
