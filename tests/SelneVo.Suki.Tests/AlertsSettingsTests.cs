@@ -36,6 +36,7 @@ public class AlertsSettingsTests
     {
         var view = await OpenAsync<AlertsView>("alerts");
         var box = Ui.Find<ComboBox>(view, "StatusBox");
+        await Ui.WaitUntil(() => Ui.Find<ItemsControl>(view, "AlertItems").ItemsSource != null);
         box.SelectedIndex = 0;
         await Ui.WaitUntil(() => Ui.Find<ItemsControl>(view, "AlertItems").ItemsSource is List<AlertItem> { Count: 4 });
         box.SelectedIndex = 2;
