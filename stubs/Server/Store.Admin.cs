@@ -53,7 +53,7 @@ public sealed class SystemStateRec
     public int WorkerCount { get; set; }
 }
 
-/// <summary>A licence payment order as the admin sees it; a pending order past ExpiresAt counts as expired.</summary>
+/// <summary>A step in a licence payment order's history, as the admin's payments page lists it.</summary>
 public sealed class PaymentEventRec
 {
     public long Id { get; set; }
